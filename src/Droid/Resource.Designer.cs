@@ -13,6 +13,13 @@ namespace VelnoZa.Droid {
 		static Resource() {
 			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 		}
+
+		public partial class Drawable {
+			public const int busb = 2131165288;
+			public const int escola2 = 2131165289;
+			public const int home = 2131165290;
+			public const int icon = 2131165291;
+		}
 	}
 }
 #pragma warning restore 1591

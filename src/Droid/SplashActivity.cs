@@ -4,6 +4,7 @@ using Android.OS;
 using Android.Content.PM;
 using Android.Views;
 using VelnoZa.Droid;
+using VelnoZa.Service;
 
 namespace VelnoZa.Droid
 {

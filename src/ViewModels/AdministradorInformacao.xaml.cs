@@ -11,6 +11,7 @@ using VelnoZa.Models;
 using VelnoZa.Service;
 using System.Threading.Tasks;
 using System.Collections.Generic;
+using VelnoZa.Validator;
 
 namespace VelnoZa.ViewModels
 {

@@ -657,7 +657,7 @@ namespace VelnoZa.ViewModels
 
         }
 
-        void txDiasPrazoReenvio_Unfocused(object sender, TextChangedEventArgs e)
+        void txDiasPrazoReenvio_Unfocused(object sender, FocusEventArgs e)
         {
             try
             {
@@ -667,7 +667,7 @@ namespace VelnoZa.ViewModels
             }
         }
 
-        void pckDataPrimeroVencimento_Unfocused(object sender, TextChangedEventArgs e)
+        void pckDataPrimeroVencimento_Unfocused(object sender, FocusEventArgs e)
         {
             try
             {
@@ -687,7 +687,7 @@ namespace VelnoZa.ViewModels
 
         }
 
-        void txtParcela_Unfocused(object sender, TextChangedEventArgs e)
+        void txtParcela_Unfocused(object sender, FocusEventArgs e)
         {
             try
             {
@@ -707,7 +707,7 @@ namespace VelnoZa.ViewModels
             }
 
         }
-        void txValor_Unfocused(object sender, TextChangedEventArgs e)
+        void txValor_Unfocused(object sender, FocusEventArgs e)
         {
             try
             {
@@ -728,7 +728,7 @@ namespace VelnoZa.ViewModels
 
             }
         }
-        void txValorReajuste_Unfocused(object sender, TextChangedEventArgs e)
+        void txValorReajuste_Unfocused(object sender, FocusEventArgs e)
         {
             try
             {
@@ -741,7 +741,7 @@ namespace VelnoZa.ViewModels
             }
 
         }
-        void txPercentualReajuste_Unfocused(object sender, TextChangedEventArgs e)
+        void txPercentualReajuste_Unfocused(object sender, FocusEventArgs e)
         {
 
             try
@@ -753,7 +753,7 @@ namespace VelnoZa.ViewModels
 
             }
         }
-        void txDiasPrazoEnvio_Unfocused(object sender, TextChangedEventArgs e)
+        void txDiasPrazoEnvio_Unfocused(object sender, FocusEventArgs e)
         {
             try
             {
@@ -764,7 +764,7 @@ namespace VelnoZa.ViewModels
 
             }
         }
-        void txDiasAposVencimento_Unfocused(object sender, TextChangedEventArgs e)
+        void txDiasAposVencimento_Unfocused(object sender, FocusEventArgs e)
         {
             try
             {
@@ -775,7 +775,7 @@ namespace VelnoZa.ViewModels
 
             }
         }
-        void txValor_OnFocus(object sender, TextChangedEventArgs e)
+        void txValor_OnFocus(object sender, FocusEventArgs e)
         {
             try
             {
@@ -791,7 +791,7 @@ namespace VelnoZa.ViewModels
             }
 
         }
-        void txParcela_OnFocus(object sender, TextChangedEventArgs e)
+        void txParcela_OnFocus(object sender, FocusEventArgs e)
         {
             try
             {
@@ -801,7 +801,7 @@ namespace VelnoZa.ViewModels
 
             }
         }
-        void txValorReajuste_OnFocus(object sender, TextChangedEventArgs e)
+        void txValorReajuste_OnFocus(object sender, FocusEventArgs e)
         {
             try
             {
@@ -818,7 +818,7 @@ namespace VelnoZa.ViewModels
             }
 
         }
-        void txPercentualMulta_Unfocused(object sender, TextChangedEventArgs e)
+        void txPercentualMulta_Unfocused(object sender, FocusEventArgs e)
         {
             try
             {
@@ -829,7 +829,7 @@ namespace VelnoZa.ViewModels
 
             }
         }
-        void txPercentualJuro_Unfocused(object sender, TextChangedEventArgs e)
+        void txPercentualJuro_Unfocused(object sender, FocusEventArgs e)
         {
             try
             {

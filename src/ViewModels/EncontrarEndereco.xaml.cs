@@ -117,7 +117,7 @@ namespace VelnoZa.ViewModels
             }
         }
 
-        private void entEstado_OnTextFocus(object sender, TextChangedEventArgs e)
+        private void entEstado_OnTextFocus(object sender, FocusEventArgs e)
         {
             try
             {
@@ -151,7 +151,7 @@ namespace VelnoZa.ViewModels
             }
         }
 
-        private void entCidade_OnTextFocus(object sender, TextChangedEventArgs e)
+        private void entCidade_OnTextFocus(object sender, FocusEventArgs e)
         {
             try
             {
@@ -178,7 +178,7 @@ namespace VelnoZa.ViewModels
             }
         }
 
-        private void entRua_OnTextFocus(object sender, TextChangedEventArgs e)
+        private void entRua_OnTextFocus(object sender, FocusEventArgs e)
         {
             try
             {
@@ -205,7 +205,7 @@ namespace VelnoZa.ViewModels
             }
         }
 
-        private void entNumero_OnTextFocus(object sender, TextChangedEventArgs e)
+        private void entNumero_OnTextFocus(object sender, FocusEventArgs e)
         {
             try
             {
@@ -437,7 +437,7 @@ namespace VelnoZa.ViewModels
             }
         }
 
-        private async void entCep_OnFocus(object sender, TextChangedEventArgs e)
+        private async void entCep_OnFocus(object sender, FocusEventArgs e)
         {
             try
             {

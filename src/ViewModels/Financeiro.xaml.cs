@@ -1133,7 +1133,7 @@ namespace VelnoZa.ViewModels
         /// On leaving the field, the typed number is stored in dblValor_aux and shown as currency.
         /// Text that does not parse leaves both as they were.
         /// </summary>
-        private void txtValor_Unfocused(object sender, TextChangedEventArgs e)
+        private void txtValor_Unfocused(object sender, FocusEventArgs e)
         {
             try
             {
@@ -1151,7 +1151,7 @@ namespace VelnoZa.ViewModels
         /// On focus, the currency text is replaced with the plain stored number so it can be
         /// edited; zero or unparsable text is cleared.
         /// </summary>
-        private void txValor_OnFocus(object sender, TextChangedEventArgs e)
+        private void txValor_OnFocus(object sender, FocusEventArgs e)
         {
             try
             {
@@ -1714,7 +1714,7 @@ namespace VelnoZa.ViewModels
             try
             {
                 // The debtor amount is passed as the text already formatted as currency.
-                await Navigation.PushPopupAsync(new Popups.ParcelaAberta(intCodigoAdministrador, pckData_inicial.Date.ToString(), TxValDevedor.Text), true);
+                await Navigation.PushPopupAsync(new ParcelaAberta(intCodigoAdministrador, pckData_inicial.Date.ToString(), TxValDevedor.Text), true);
             }
             catch
             {
@@ -1726,7 +1726,7 @@ namespace VelnoZa.ViewModels
         {
             try
             {
-                await Navigation.PushPopupAsync(new Popups.Pagas_Analitica(intCodigoAdministrador, pckData_inicial.Date.ToString(), pckData_final.Date.ToString(), true), true);
+                await Navigation.PushPopupAsync(new Pagas_Analitica(intCodigoAdministrador, pckData_inicial.Date.ToString(), pckData_final.Date.ToString(), true), true);
             }
             catch
             {
@@ -1738,7 +1738,7 @@ namespace VelnoZa.ViewModels
         {
             try
             {
-                await Navigation.PushPopupAsync(new Popups.Pagas_Analitica(intCodigoAdministrador, pckData_inicial.Date.ToString(), pckData_final.Date.ToString(), false), true);
+                await Navigation.PushPopupAsync(new Pagas_Analitica(intCodigoAdministrador, pckData_inicial.Date.ToString(), pckData_final.Date.ToString(), false), true);
             }
             catch
             {

@@ -15,6 +15,8 @@ using Xamarin.Forms.Maps;
 using Xamarin.Forms.Maps.Android;
 using Xamarin.Essentials;
 using Android.Gms.Maps;
+using Xamarin.Forms.Xaml;
+using VelnoZa.Droid;
 
 namespace VelnoZa.ViewModels
 {
@@ -385,7 +387,7 @@ namespace VelnoZa.ViewModels
                 }
 
                 //Consulta transportados do responsável
-                lsttransportadoresponsavel = await dadostransportadosresponsavel.GetTransportadoOuResponsavelAsync(intResponsavel);
+                lsttransportadoresponsavel = await dadostransportadosresponsavel.GetTransportadoOuResponsavelAsync(intResponsavel, false);
 
                 //Verifica se o responsável possui transportados
                 if (lsttransportadoresponsavel.Count > 0)
@@ -397,12 +399,12 @@ namespace VelnoZa.ViewModels
                     for (int idx = 0; idx < lsttransportadoresponsavel.Count; idx++)
                     {
                         await AguardaConexao(true);
-                        transportado = await dadostransportado.GetTransportadoAsync(lsttransportadoresponsavel[idx].ID_TRANSPORTADO);
+                        transportado = await dadostransportado.GetTransportadoAsync(lsttransportadoresponsavel[idx].ID_TRANSPORTADO, 0);
                         //Verificar Ausência dos transportados
                         if (transportado[0].ID_TRANSPORTADO > 0)
                         {
                             await AguardaConexao(true);
-                            lsttransportadoretiradorota = await dadostransportadoretiradorota.GetTranportadoRetiradoRotaDataTransportdoResponsavelAsync(dHoje.ToString(formatoData), lsttransportadoresponsavel[idx].ID_TRANSPORTADO);
+                            lsttransportadoretiradorota = await dadostransportadoretiradorota.GetTranportadoRetiradoRotaDataTransportdoResponsavelAsync(dHoje.ToString(formatoData), lsttransportadoresponsavel[idx].ID_TRANSPORTADO, 0, 0, 0);
                             if (lsttransportadoretiradorota.Count > 0)
                             {
                                 //Verifica se o transportado está ausente
@@ -498,7 +500,7 @@ namespace VelnoZa.ViewModels
 
                                             // Pega instituição do transportado                          
                                             await AguardaConexao(true);
-                                            transportado = await dadostransportado.GetTransportadoAsync(intidtransportado);
+                                            transportado = await dadostransportado.GetTransportadoAsync(intidtransportado, 0);
                                             if (transportado[0].ID_INSTITUICAO > 0)
                                             {
                                                 intTranspInstituicao = transportado[0].ID_INSTITUICAO;
@@ -918,7 +920,7 @@ namespace VelnoZa.ViewModels
         /// The map element read by CustomMapRenderer. CustomPins stays null until MarcarPontos sets
         /// it.
         /// </summary>
-        public class CustomMap : Map
+        public class CustomMap : Xamarin.Forms.Maps.Map
         {
             public List<CustomPin> CustomPins { get; set; }
             public List<Position> RouteCoordinates { get; set; }
@@ -962,7 +964,7 @@ namespace VelnoZa.ViewModels
                 return null;
             }
             //Cria o stream...
-            protected override void OnElementChanged(Xamarin.Forms.Platform.Android.ElementChangedEventArgs<Map> e)
+            protected override void OnElementChanged(Xamarin.Forms.Platform.Android.ElementChangedEventArgs<Xamarin.Forms.Maps.Map> e)
             {
                 try
                 {

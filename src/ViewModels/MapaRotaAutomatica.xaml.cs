@@ -1,9 +1,9 @@
 #pragma warning disable 1591
 
+using VelnoZa.Service;
 namespace VelnoZa.ViewModels {
     
     
-    [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("C:\\VelnoZa\\VelnoZa\\VelnoZa\\ViewModels\\MapaRotaAutomatica.xaml")]
     [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
     public partial class MapaRotaAutomatica : global::Xamarin.Forms.ContentPage, global::System.ComponentModel.INotifyPropertyChanged {
         public global::System.Collections.ObjectModel.ObservableCollection<global::VelnoZa.Models.MarcadoresMapa> lstmarcadoresmapa;

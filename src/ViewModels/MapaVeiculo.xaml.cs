@@ -17,6 +17,7 @@ using Xamarin.Forms.Xaml;
 using LatLng = Android.Gms.Maps.Model.LatLng;
 using MapType = Xamarin.Forms.GoogleMaps.MapType;
 using Polyline = Xamarin.Forms.GoogleMaps.Polyline;
+using VelnoZa.Service;
 
 namespace VelnoZa.ViewModels
 {

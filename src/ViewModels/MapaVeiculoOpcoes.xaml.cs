@@ -16,6 +16,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using Newtonsoft.Json;
 using static Android.Accessibility.CaptioningService;
+using VelnoZa.Service;
 
 namespace VelnoZa.ViewModels
 {

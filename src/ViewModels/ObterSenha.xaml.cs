@@ -1,5 +1,7 @@
 #pragma warning disable 1591
 
+using VelnoZa.Service;
+[assembly: Xamarin.Forms.Xaml.XamlResourceId("VelnoZa.ViewModels.ObterSenha.xaml", "ViewModels/ObterSenha.xaml", typeof(VelnoZa.ViewModels.ObterSenha))]
 namespace VelnoZa.ViewModels {
 	using System;
 	using System.Collections.Generic;
@@ -355,6 +357,7 @@ namespace VelnoZa.ViewModels {
 		}
 		
 		#line default
+		private void InitializeComponent() => __InitComponentRuntime();
 		[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Forms.Build.Tasks.XamlG", "2.0.0.0")]
 		private void __InitComponentRuntime() {
 			global::Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(global::VelnoZa.ViewModels.ObterSenha));

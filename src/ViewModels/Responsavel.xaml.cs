@@ -14,6 +14,7 @@ using Xamarin.Forms.Internals;
 using Plugin.Geolocator;
 using System.Threading.Tasks;
 using System.Text.RegularExpressions;
+using VelnoZa.Validator;
 
 namespace VelnoZa.ViewModels
 {

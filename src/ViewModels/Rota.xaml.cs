@@ -533,8 +533,7 @@ namespace VelnoZa.ViewModels
         }
 
         /// <summary>
-        /// Fills the compose tab's pick list. Entries are appended to the existing collection, so
-        /// each call adds pupils and schools again after those already there.
+        /// Fills the compose tab's pick list anew with the pupils and schools of the administrator.
         /// </summary>
         private async void ConsultarTransportados(int id_usuario_administrador)
         {
@@ -566,6 +565,7 @@ namespace VelnoZa.ViewModels
                 }
                  
                 transportado = await dadostransportado.GetTransportadoAsync(0, id_usuario_administrador);
+                lsttransportadoinstituicao.Clear();
 
                 // With a region, only pupils of that region who have a school are offered; without
                 // one, every pupil of the administrator is offered.
@@ -730,7 +730,7 @@ namespace VelnoZa.ViewModels
                     if ((int.Parse(EntInformada.Text) % 2) == 0 && (int.Parse(EntInformada.Text) < intpRroximaSequencia))
                     {
                         await DisplayAlert("Atenção", "Sequencia escolhida já está em uso.", "Continuar");
-                        LstListaRota.SelectedItem = -1;
+                        LstTransportadoRota.SelectedItem = -1;
                         return;
                     }
                 }
@@ -1045,6 +1045,7 @@ namespace VelnoZa.ViewModels
                 this.BtnNovaRota.Text = "CANCELAR";
                 LimparDados();
                 HabilitarCampos();
+                ConsultarTransportados(intIdUsuario);
                 fraRota2.IsVisible = false;
                 lblTransp.IsVisible = false;
 

@@ -276,6 +276,7 @@ namespace VelnoZa.ViewModels
                     if (rotaTransportados.ID_INSTITUICAO == 0 && rotaTransportados.ID_TRANSPORTADO == "" && rotaTransportados.NOME_ALUNO != "")
                     {
                         str_descicao_rota = rotaTransportados.NOME_ALUNO.Trim();
+                        intvezescriada = 0; blnupdate = false; blnProcessa = false;
                         descricaorota = await dadosrota.GetRotarDescricaoAsync(str_descicao_rota.Trim(), intIdUsuario);
                         if (descricaorota != null)
                         {
