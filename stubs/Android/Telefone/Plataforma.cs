@@ -34,8 +34,9 @@ namespace Telefone
                 {
                     ShouldListenTo = fonte => fonte.Name == "System.Net.Http",
                     Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.PropagationData,
-                    ActivityStarted = _ => { Interlocked.Increment(ref Http); UltimaAtividade = Agora; },
-                    ActivityStopped = _ => { Interlocked.Decrement(ref Http); UltimaAtividade = Agora; },
+                    // Only the app's own requests (started on the main thread), not the plugins' background polling.
+                    ActivityStarted = a => { if (!NaPrincipal) return; a.SetCustomProperty("tela", true); Interlocked.Increment(ref Http); UltimaAtividade = Agora; },
+                    ActivityStopped = a => { if (a.GetCustomProperty("tela") == null) return; Interlocked.Decrement(ref Http); UltimaAtividade = Agora; },
                 };
                 ActivitySource.AddActivityListener(ouvinteHttp);
                 Principal = new Thread(Rodar) { IsBackground = true, Name = "main" };
@@ -332,6 +333,7 @@ namespace Telefone
             mostradas.Clear();
             Tela.Sobrepostas.Clear();
             Application.Current = null;
+            Laco.Operacoes = 0; // handlers left waiting on dropped dialogs never finish
         }
 
         /// <summary>The animation clock: 60 ticks a second on the main thread while an animation runs.</summary>
