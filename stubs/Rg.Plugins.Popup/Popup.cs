@@ -48,6 +48,9 @@ namespace Rg.Plugins.Popup.Pages
     public class PopupPage : ContentPage
     {
         public IPopupAnimation Animation { get; set; }
+
+        // Back closes the popup unless the page handles it (returns true).
+        protected override bool OnBackButtonPressed() => false;
     }
 }
 

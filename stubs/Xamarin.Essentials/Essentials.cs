@@ -1,4 +1,4 @@
-// Stand-in for the Xamarin.Essentials members src calls: Browser (the stand-in phone's screen), FileSystem (a real folder)
+// Stand-in for the Xamarin.Essentials members src calls: Browser (the stand-in phone's screen), FileSystem (the folder SpecialFolder.Personal gives, as on Android)
 // and Geocoding (the Google Geocoding replacement).
 using System.Globalization;
 using Newtonsoft.Json.Linq;
@@ -19,7 +19,7 @@ namespace Xamarin.Essentials
 
     public static class FileSystem
     {
-        public static string AppDataDirectory => Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "telefone", "files")).FullName;
+        public static string AppDataDirectory => Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
     }
 
     public class Placemark

@@ -13,6 +13,8 @@ namespace Telefone
         {
             Laco.Iniciar();
             Tela.Encerrado = false;
+            // Android gives each app its files folder (SpecialFolder.Personal) before it starts.
+            Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
             Laco.Post(() =>
             {
                 var tipos = droid.GetTypes();

@@ -291,7 +291,8 @@ namespace Telefone
             else
             {
                 sb.AppendLine("=== " + string.Join(" > ", cadeia.Select(Titulo)) + " ===");
-                if (Sobrepostas.Count > 0 && Plataforma.RaizApp() is Page embaixo) sb.AppendLine("(sobre " + string.Join(" > ", Plataforma.Cadeia(embaixo).Select(Titulo)) + ")");
+                var embaixo = Sobrepostas.Count > 1 ? Sobrepostas[^2] : Plataforma.RaizApp();
+                if (Sobrepostas.Count > 0 && embaixo != null) sb.AppendLine("(sobre " + string.Join(" > ", Plataforma.Cadeia(embaixo).Select(Titulo)) + ")");
                 foreach (var menu in cadeia.OfType<FlyoutPage>().Where(f => !f.IsPresented))
                     sb.AppendLine($"(menu \"{menu.Flyout?.Title}\" fechado: comando menu)");
                 foreach (var abas in cadeia.OfType<TabbedPage>())
