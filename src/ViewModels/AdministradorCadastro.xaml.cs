@@ -42,6 +42,8 @@ namespace VelnoZa.ViewModels
 
             intcodigoadministrador = _codigoadministrador;
 
+            App.appEnderecoCep = string.Empty;
+
             dadosadministradorassinatura = new DadosAdministradorAssinatura();
 
             dadosadministrador = new DadosAdministrador();

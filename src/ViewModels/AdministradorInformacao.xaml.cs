@@ -287,6 +287,7 @@ namespace VelnoZa.ViewModels
                 {
                     await DisplayAlert("Atenção", "Este e-mail não é válido.", 
                                       "Retornar");
+                    BtnAdministrador.IsEnabled = true;
                     txEmail.Focus();
                     return;
                 }
@@ -386,6 +387,7 @@ namespace VelnoZa.ViewModels
                     foreach(var dados in condutorlista)
                     {
                        intIdCondutor = dados.ID_CONDUTOR;
+                        condutorcl = dados;
                         strNomne = dados.TX_CONDUTOR;
 
                         await GerarSenha(); 
@@ -456,7 +458,7 @@ namespace VelnoZa.ViewModels
                 if (TxNome.Text != string.Empty && TxNome.Text.Length > 8)
                 {
                     int intposicao = TxNome.Text.Trim().IndexOf(" ");
-                    if (intposicao == 0)
+                    if (intposicao == -1)
                     {
                         strCritica += "Nome \n";
                     }
@@ -797,7 +799,7 @@ namespace VelnoZa.ViewModels
                 }
                 var locator = Plugin.Geolocator.CrossGeolocator.Current;
                 locator.DesiredAccuracy = 50;
-                var position = await locator.GetPositionAsync(new TimeSpan(30000));
+                var position = await locator.GetPositionAsync(new TimeSpan(0, 0, 30));
                 _latitudeAjuste = position.Latitude;
                 _longitudeAjuste = position.Longitude;
                 return true;

@@ -275,6 +275,7 @@ namespace VelnoZa.ViewModels
             string strMensagem = string.Empty;
             string formato_so_data = "dd-MM-yyyy";
             string strtokengravar = string.Empty;
+            blnPagamentoOk = true;
             try
             {
                 await ObtendoTokenPwd(0, txtUsuario.Text);
@@ -384,7 +385,7 @@ namespace VelnoZa.ViewModels
                                         EMAIL_ADMINISTRADOR = administrador.EMAIL_ADMINISTRADOR,
                                         NOME_ADMINISTRADOR = administrador.NOME_ADMINISTRADOR,
                                         CPF_ADMINISTRADOR = administrador.CPF_ADMINISTRADOR,
-                                        IN_ATIVO_ADMINISTRADOR = 1,
+                                        IN_ATIVO_ADMINISTRADOR = blnPagamentoOk ? 1 : 0,
                                         DATA_ABERTURA_ADMINISTRADOR = Convert.ToDateTime(administrador.DATA_ABERTURA_ADMINISTRADOR).ToString(formato_so_data),
                                         DATA_VALIDA_ATE_ADMINISTRADOR = Convert.ToDateTime(administrador.DATA_VALIDA_ATE_ADMINISTRADOR).ToString(formato_so_data),
                                         DATA_PAGAMENTO_ADMINISTRADOR = Convert.ToDateTime(administrador.DATA_PAGAMENTO_ADMINISTRADOR).ToString(formato_so_data),
@@ -597,7 +598,7 @@ namespace VelnoZa.ViewModels
 
                                     await EnviarPush(strMensagem + strmensagemCorpo + strMensagem_fim, strToken);
                                     await enviaremail.EnviandoEmail(strmail, strMensagem + strmensagemCorpo + strMensagem_fim);
-
+                                }
 
                                     strmensagemCorpo = string.Empty;
 
@@ -606,7 +607,8 @@ namespace VelnoZa.ViewModels
                                     lngContrato = dadosvencidas.ID_CONTRATO;
                                     strmail = dadosvencidas.E_MAIL_RESPONSAVEL;
                                     strmensagemCorpo = dadosvencidas.DATA_VENCIMENTO + "  " + dadosvencidas.VALOR_FORMATADO + "  Dias Atraso " + dadosvencidas.DIAS_ATRASO.ToString() + "\n";
-                                }
+                                    strdataultimacobranca = lstcontrato.DATA_ULTIMO_ENVIO_COBRANCA;
+                                    blnEnvia = true;
                             }
                         }
                     }
@@ -619,6 +621,7 @@ namespace VelnoZa.ViewModels
                             DATA_ULTIMO_ENVIO_COBRANCA = Convert.ToDateTime(datahorabd.DATA_ATUAL).ToString(formato_so_data)
                         };
                         await dadoscontrato.Update_DataEnvioCobranca(novoContrato);
+                        await EnviarPush(strMensagem + strmensagemCorpo + strMensagem_fim, strToken);
                         await enviaremail.EnviandoEmail(strmail, strMensagem + strmensagemCorpo + strMensagem_fim);
                     }
                 }

@@ -111,7 +111,7 @@ namespace VelnoZa.ViewModels
                 case nameof(AdministradorCadastro): return new AdministradorCadastro(intadministrador);
                 case nameof(ContasPage): return new ContasPage();
                 case nameof(Privacidade): return new Privacidade();
-                case nameof(SenhaAlteracao): return new SenhaAlteracao(strusuario, intsenha, intresponsavel, intadministrador, intcondutor, blnpago);
+                case nameof(SenhaAlteracao): return new SenhaAlteracao(strusuario, intsenha, intresponsavel, intidadministrador, intcondutor, blnpago);
                 default: return new HomePage();
             }
         }

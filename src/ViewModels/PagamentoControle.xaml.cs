@@ -392,7 +392,7 @@ namespace VelnoZa.ViewModels
         {
           TxControle.Text = string.Empty;
     
-          _contador.Value =0;
+          _contador.Value = lsadministrador.QUANTIDADE_VEICULO;
 
         }
 

@@ -70,7 +70,7 @@ namespace VelnoZa.ViewModels
         async void OnButtonRetornar(object sender, EventArgs args)
         {
             this.Children.RemoveAt(this.Children.Count() - 1);
-            await Navigation.PushModalAsync(new MainMenu(intresponsavel, intadministrador, intcondutor, blnpago, txtUsuario.Text, Convert.ToInt32(txtSenha.Text), 0));
+            await Navigation.PushModalAsync(new MainMenu(intresponsavel, intadministrador, intcondutor, blnpago, strusuario, intsenha, 0));
         }
         async void OnButtonGravar(object sender, EventArgs args)
         {
