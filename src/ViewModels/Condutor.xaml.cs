@@ -233,7 +233,8 @@ namespace VelnoZa.ViewModels
             txTelFixo.Text = item.TELEFONE_FIXO_CONDUTOR;
             txHabilitacao.Text = item.TX_HABILITACAO_CONDUTOR;
             txEmail.Text = item.EMAIL_CONDUTOR;
-            // A zero or negative value leaves the previous access id in place.
+            // A zero or negative value leaves no access id.
+            intMotoristaAcesso = 0;
             if (item.ID_MOTORISTA_ACESSO > 0)
             {
                 intMotoristaAcesso = item.ID_MOTORISTA_ACESSO;

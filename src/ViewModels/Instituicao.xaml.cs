@@ -84,6 +84,7 @@ namespace VelnoZa.ViewModels
             // on the map again before it can be saved.
             strLatitude = string.Empty;
             strLongituide = string.Empty;
+            blnEmderecoVerificado = false;
             
             try
             {

@@ -295,6 +295,7 @@ namespace VelnoZa.ViewModels
         private void LimparDados()
         {
             intCodigoResponsavel = 0;
+            eMailGravado = String.Empty;
             txNomeResponsavel.Text = "";
             txEmail.Text = "";
             txCpf.Text = "";
@@ -364,7 +365,7 @@ namespace VelnoZa.ViewModels
                 }
                 else
                 {
-                    responsavelcl = await dadosresponsavel.GetResponsavelCPFAsync(Convert.ToDouble(txCpf.Text.Trim()));
+                    responsavelcl = await dadosresponsavel.GetResponsavelCPFAsync(Convert.ToDouble(txCpf.Text.Trim().Replace(".", "").Replace("-", "")));
                     if (responsavelcl != null)
                     {
                         // When editing, finding the same CPF on the record being edited is

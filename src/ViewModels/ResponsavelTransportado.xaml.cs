@@ -297,6 +297,7 @@ namespace VelnoZa.ViewModels
         {
             // Cleared before the fetch, so a failure leaves an empty list rather than stale names.
             LstResponsavelEscolhido.Clear();
+            itens.Clear();
             try
             {
                 //Obter dados dos transportados e responsaveis
@@ -688,6 +689,7 @@ namespace VelnoZa.ViewModels
         }
         private void LimparDados()
         {
+            intCodigoTransportado = 0;
             txtNomeTransportado.Text = "";
             txtResidencia.Text = "";
             txtTransporte.Text = "";
