@@ -209,6 +209,8 @@ namespace VelnoZa.ViewModels
                 {
                     ApresentarResponsavelTransportado responsavel = (ApresentarResponsavelTransportado)lstResponsav15el.SelectedItem;
                     intCodigoResponsavel = responsavel.CodigoResponsavel;
+                    // The contract text and the e-mail use the chosen guardian's data.
+                    responsavelPorCodigo = await dadosresponsavel.GetResponsavelIdAsync(intCodigoResponsavel, intcodigoadministrador);
                     htmlMensagem();
                 }
 
@@ -1177,10 +1179,8 @@ namespace VelnoZa.ViewModels
                 strHTML.Html = strHTML.Html + "Times New Roman";
                 strHTML.Html = strHTML.Html + ",serif;";
                 strHTML.Html = strHTML.Html + " color:black'>";
-                // This indexes the unsorted transportado list with the picker index, while the
-                // picker's source is a copy sorted by name. Matching entries depend on both lists
-                // being in the same order.
-                strHTML.Html = strHTML.Html + "Usuário: <b>" + TextoHtml(transportado[lstAluno.SelectedIndex].NOME_ALUNO) + "</b>";
+                // The pupil is the picker's selected item (its source is a copy sorted by name).
+                strHTML.Html = strHTML.Html + "Usuário: <b>" + TextoHtml(((Transportado)lstAluno.SelectedItem).NOME_ALUNO) + "</b>";
                 strHTML.Html = strHTML.Html + "</span></p>";
             }
 
@@ -1196,8 +1196,8 @@ namespace VelnoZa.ViewModels
                 strHTML.Html = strHTML.Html + "Contratante: <b>" + TextoHtml(LstResponsavelEscolhido[lstResponsav15el.SelectedIndex].NomeResponsavel) + "</b>";
                 strHTML.Html = strHTML.Html + "</span></p>";
             }
-            // responsavelPorCodigo holds the guardian looked up last in
-            // GerarListaResponsavelTransportado, and entry 0 is the one used.
+            // responsavelPorCodigo holds the guardian chosen in lstResponsav15el, and entry 0 is
+            // the one used.
             if (responsavelPorCodigo != null)
             {
                 strHTML.Html = strHTML.Html + "<p class=MsoNormal style='margin-bottom:0cm;margin-bottom:.0001pt;text-align:";
@@ -1804,10 +1804,10 @@ namespace VelnoZa.ViewModels
 
                             if (base64VarMemory != string.Empty)
                             {
-                                // The label text decides between update and insert. It reads
-                                // "Alterar Assinatura ?" only when a stored signature was loaded,
-                                // so any other text means no signature row exists yet.
-                                if (lblContratoStatus.Text == "Alterar Assinatura ?")
+                                // A new contract inserts its signature. On an edit the label text
+                                // decides: it reads "Alterar Assinatura ?" only when a stored
+                                // signature was loaded, so any other text means no row exists yet.
+                                if (blnAlterar && lblContratoStatus.Text == "Alterar Assinatura ?")
                                 {
                                     await dadoscontratofoto.UpdateContratoFotoAsync(novoContratoFoto);
                                 }
@@ -2315,9 +2315,8 @@ namespace VelnoZa.ViewModels
                     {
                         if (intcodigoadministrador > 0)
                         {
-                            // The lookup runs once per linked guardian. After the loop,
-                            // responsavelPorCodigo holds the last guardian's data, which the
-                            // contract text and the e-mail then use.
+                            // The lookup runs once per linked guardian, for the names in the list;
+                            // choosing one reloads that guardian's data.
                             responsavelPorCodigo = await dadosresponsavel.GetResponsavelIdAsync(dados.ID_RESPONSAVEL, intcodigoadministrador);
                         }
                         else

@@ -66,7 +66,7 @@ namespace VelnoZa.ViewModels
 
         #endregion
         #region DADOS LANCAMENTO ENVIAR PUSH
-        List<Lancamento_Envio_Push> Lancamento_utimo_odometro;
+        List<Lancamento_Envio_Push> Lancamento_utimo_odometro = new List<Lancamento_Envio_Push>();
         #endregion
 
         #region VARIAVEIS FORMULARIO
@@ -907,6 +907,8 @@ namespace VelnoZa.ViewModels
         {
             lstLancamento.SelectedItem = -1;
             lstVeiculo.SelectedItem = -1;
+            intCodigoVeiculo = 0;
+            Lancamento_utimo_odometro.Clear();
 
             swDespesaReceita.IsToggled = false;
             swOdometroSimNao.IsToggled = false;

@@ -189,7 +189,7 @@ public static partial class Api
     // Text fields the client tests with == "" or .Length, and CPFs whose getters throw on null.
     static void Arrumar(JsonObject o)
     {
-        foreach (var f in new[] { "DATA_SUSPENSAO", "DATA_PAGAMENTO", "DATA_ULTIMO_ENVIO_COBRANCA", "CPF_ADMINISTRADOR", "CPF_RESPONSAVEL" })
+        foreach (var f in new[] { "DATA_SUSPENSAO", "DATA_PAGAMENTO", "DATA_ULTIMO_ENVIO_COBRANCA", "REAJUSTE_PARTIR_DE", "CPF_ADMINISTRADOR", "CPF_RESPONSAVEL" })
             if (o.ContainsKey(f) && o[f] is null) o[f] = "";
     }
 
@@ -513,7 +513,8 @@ public static partial class Api
     static int AdmContrato(JsonObject c) =>
         Um("Transportado", "ID_TRANSPORTADO", I(c, "ID_TRANSPORTADO")) is JsonObject t ? I(t, "ID_USUARIO_ADMINISTRADOR") : I(Um("Responsavel", "ID_RESPONSAVEL", I(c, "ID_RESPONSAVEL")), "ID_USUARIO_ADMINISTRADOR");
 
-    static bool Paga(JsonObject p) => D(p, "BLNPAGAMENTO") > 0;
+    // Paid as the app reads it: a payment date (ParcelaDetalhe sets it, and clears it to cancel).
+    static bool Paga(JsonObject p) => (S(p, "DATA_PAGAMENTO") ?? "") != "";
 
     static string Parcelas(Func<string, string> Q, Func<string, int> QI, Func<string, bool> Tem, DateTime hoje)
     {

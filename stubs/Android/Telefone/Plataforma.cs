@@ -46,7 +46,8 @@ namespace Telefone
 
         static void Rodar()
         {
-            var cultura = new CultureInfo("pt-BR");
+            // pt-BR as the phone has it: "F" gives 2 decimal places (ICU here would give 3).
+            var cultura = new CultureInfo("pt-BR") { NumberFormat = { NumberDecimalDigits = 2 } };
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = cultura;
             Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = cultura;
             SynchronizationContext.SetSynchronizationContext(new Contexto());

@@ -63,7 +63,9 @@ namespace Telefone
             {
                 case ("type", InputView campo):
                     if (!campo.IsEnabled || campo.IsReadOnly) return $"?? {Arg(1)} não aceita texto";
+                    Focar(campo, true);
                     campo.Text = campo.MaxLength >= 0 && valor.Length > campo.MaxLength ? valor.Substring(0, campo.MaxLength) : valor;
+                    Focar(campo, false);
                     return null;
                 case ("type", Slider s): s.Value = double.Parse(valor, CultureInfo.InvariantCulture); return null;
                 case ("type", Stepper s): s.Value = double.Parse(valor, CultureInfo.InvariantCulture); return null;
@@ -79,11 +81,20 @@ namespace Telefone
                     lista.NotifyRowTapped(n, linhas[n]);
                     return null;
                 case ("switch", Switch chave): chave.IsToggled = valor == "on"; return null;
+                case ("switch", ListView lista): // switch <list> <row> on|off: the switch shown in that row
+                    var celula = ((ITemplatedItemsView<Cell>)lista).TemplatedItems[int.Parse(valor.Split(' ')[0])] as ViewCell;
+                    var naLinha = celula?.View == null ? null : Arvore(celula.View).OfType<Switch>().FirstOrDefault();
+                    if (naLinha == null) return $"?? a linha não tem chave";
+                    naLinha.IsToggled = valor.EndsWith("on");
+                    return null;
                 case ("switch", CheckBox caixa): caixa.IsChecked = valor == "on"; return null;
                 case ("date", DatePicker data): data.Date = DateTime.ParseExact(valor, "dd/MM/yyyy", CultureInfo.InvariantCulture); return null;
             }
             return $"?? \"{partes[0]}\" não serve para {alvo.GetType().Name} {Arg(1)}";
         }
+
+        /// <summary>Typing goes into a field that takes the focus and leaves it after (Focused, then Unfocused).</summary>
+        static void Focar(VisualElement v, bool foco) => ((IElementController)v).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, foco);
 
         static string Responder(string texto)
         {
