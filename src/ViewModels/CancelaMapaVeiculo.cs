@@ -122,6 +122,15 @@ namespace VelnoZa.ViewModels
         }
 
         /// <summary>
+        /// Opens the school stops of this run (CancelaMapaInstituicao), where a processed school
+        /// stop is undone.
+        /// </summary>
+        private async void BtnInstituicoes_Clicked(object sender, EventArgs e)
+        {
+            await Navigation.PushAsync(new CancelaMapaInstituicao(intRotaAbertura));
+        }
+
+        /// <summary>
         /// Timer tick. Both paths return true, so a failed refresh never stops later ticks.
         /// </summary>
         private bool CallConsultaCancelarMovimento()

@@ -2506,6 +2506,7 @@ namespace VelnoZa.ViewModels
                                     ID_ROTA_ABERTURA = intRotaAbertura,
                                     ROTA_SEQUENCIA = intSequnciaAluno
                                 };
+                                await dadossequenciaprocessada.AddRotaSequenciaProcessadaAsync(novaSequenciaProcessada);
 
                                 foreach (var varDesembarcouCasa in transportadoresponsavelicms)
                                 {
@@ -2767,6 +2768,7 @@ namespace VelnoZa.ViewModels
 
                                     novoRota_Movimento.ID_TIPO_MOVIMENTO = 1;
                                     await dadosrotamovimento.AddRotaMovimentoAsync(novoRota_Movimento);
+                                    await ConfirmarGravacaoMovimento(1, intSequenciaNaRota, intRotaAbertura, intCodigoTranportado);
 
                                     await MarcarPontoMapa(intCodigoRota, _blnConfere);
 
@@ -2822,7 +2824,7 @@ namespace VelnoZa.ViewModels
                                 {
                                     // pode ter feito o desembarque na escola com sucesso
                                     bool blnDesembarqueJaFeito = false;
-                                    if (await VerificarDesembarqueInstituicao(intCodigoRota,
+                                    if (await VerificarDesembarqueInstituicao(intRotaAbertura,
                                         dHojeHoras.ToString(formatoData)))
                                     {
                                         blnDesembarqueJaFeito = true;

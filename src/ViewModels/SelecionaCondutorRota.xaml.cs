@@ -676,9 +676,8 @@ namespace VelnoZa.ViewModels
         {
             try
             {
-                // The list items are TransportadoRetiradoRota; the reload happens only when the
-                // selected item casts to TransportadoDataSuspensao.
-                TransportadoDataSuspensao transportadoSelecionado = e.SelectedItem as TransportadoDataSuspensao;
+                // The list items are TransportadoRetiradoRota; a tapped row reloads the list.
+                TransportadoRetiradoRota transportadoSelecionado = e.SelectedItem as TransportadoRetiradoRota;
 
                 if (transportadoSelecionado != null)
                 {

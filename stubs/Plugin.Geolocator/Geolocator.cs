@@ -11,7 +11,8 @@ namespace Plugin.Geolocator
 
     class GeolocatorImplementation : IGeolocator
     {
-        public bool IsGeolocationEnabled => true;
+        // Location is off on the phone until the screen gives it a position ("gps lat lng").
+        public bool IsGeolocationEnabled => Tela.Gps != null;
 
         public double DesiredAccuracy { get; set; }
 

@@ -173,7 +173,13 @@ public static partial class Api
             Arrumar(o);
             var l = T(rec.Tabela);
             int i = l.FindIndex(x => I(x, rec.Put ?? rec.Chave) == nid);
-            if (i >= 0) { o[rec.Chave] = I(l[i], rec.Chave); l[i] = Copia(o); }
+            if (i >= 0)
+            {
+                o[rec.Chave] = I(l[i], rec.Chave);
+                // the GPS update of RotaMonitor sends the opening, route and driver as 0: they stay
+                if (r == "rotamonitor") foreach (var f in new[] { "ID_ROTA_ABERTURA", "ID_ROTA", "ID_ROTA_MOTORISTA" }) o[f] = I(l[i], f);
+                l[i] = Copia(o);
+            }
             return "true";
         }
         if (verbo == "DELETE")
@@ -273,7 +279,7 @@ public static partial class Api
                     o["ID_INSTITUICAO"] = I(t, "ID_INSTITUICAO");
                     o["TX_DESCRICAO"] = S(Um("Instituicao", "ID_INSTITUICAO", I(t, "ID_INSTITUICAO")), "TX_DESCRICAO") ?? "";
                     return o;
-                }).OrderBy(o => S(o, "TX_DESCRICAO")).ThenBy(o => I(o, "ID_TRANSPORTADO")).ThenBy(o => I(o, "ID_ROTA_MOVIMENTO")));
+                }).OrderBy(o => S(o, "TX_DESCRICAO")).ThenBy(o => I(o, "ID_TRANSPORTADO")).ThenByDescending(o => I(o, "ID_ROTA_MOVIMENTO")));
             case "pagamento_controle":
                 return Lista(T("Pagamento").Where(o => I(o, "ID_USUARIO_ADMINISTRADOR") == QI("_id_codigo_administrador")).OrderByDescending(o => I(o, "ID_NUMERO_CONTROLE_DEPOSITO")));
             case "parentesco": case "regiao": case "turno": case "statusausencia":
@@ -479,10 +485,10 @@ public static partial class Api
     static IEnumerable<JsonObject> AlunosRota(int rota) =>
         T("TransportadoRota").Where(s => I(s, "ID_ROTA") == rota && I(s, "ID_TRANSPORTADO") > 0).Select(s => Um("Transportado", "ID_TRANSPORTADO", I(s, "ID_TRANSPORTADO"))).Where(t => t != null);
 
-    // Movements on a date of pupils of a school; opening 0 = any.
+    // Movements on a date of pupils of a school; opening 0 = any, school 0 = any.
     static IEnumerable<JsonObject> MovimentosEscola(Func<string, string> Q, Func<string, int> QI, int abertura) =>
         T("Movimento").Where(m => (abertura == 0 || I(m, "ID_ROTA_ABERTURA") == abertura) && Dia(S(m, "DATA_HORA_MOVIMENTO"), Q("_data_movimento"))
-            && I(Um("Transportado", "ID_TRANSPORTADO", I(m, "ID_TRANSPORTADO")), "ID_INSTITUICAO") == QI("_id_instituicao")).OrderBy(m => I(m, "ID_ROTA_MOVIMENTO"));
+            && (QI("_id_instituicao") == 0 || I(Um("Transportado", "ID_TRANSPORTADO", I(m, "ID_TRANSPORTADO")), "ID_INSTITUICAO") == QI("_id_instituicao"))).OrderBy(m => I(m, "ID_ROTA_MOVIMENTO"));
 
     static string RotaEspecial(string tipo, Func<string, string> Q, Func<string, int> QI)
     {
