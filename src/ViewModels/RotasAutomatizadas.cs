@@ -506,7 +506,8 @@ namespace VelnoZa.ViewModels
                        {
                            numAunos++;
                        }
-                       if (id_escola > 0 && id_escola != rotaTransportados.ID_INSTITUICAO && rotaTransportados.ID_INSTITUICAO > 0)
+                       // Every later school row closes the block before it, also when it is the same school again (route 2 lists a school once per turn).
+                       if (id_escola > 0 && idx_escola != index_Lista && rotaTransportados.ID_INSTITUICAO > 0)
                        {
                            escola_sequencia_numalunos.Add(new Escola_Sequencia_NumAlunos
                            {
