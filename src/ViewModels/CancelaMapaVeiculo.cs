@@ -1266,7 +1266,7 @@ namespace VelnoZa.ViewModels
                                     {
                                         await GravarRestricaoEmbarque(Dadostransportado.ID_TRANSPORTADO, 1);
                                     }
-                                    else //somente para embarque na residência
+                                    else if (action == "Fora Embarque Residência") //somente para embarque na residência (fechar a lista dá null: nada é gravado)
                                     {
                                         await GravarRestricaoEmbarque(Dadostransportado.ID_TRANSPORTADO, 2);
                                         await DisplayAlert("AVISO", Dadostransportado.Nome + ", retirado(a) somente do embarque na RESIDÊNCIA, e RETORNO confirmado.", "Continuar.");

@@ -70,7 +70,7 @@ namespace VelnoZa.ViewModels
             lstMenu.ItemTemplate.SetBinding(TextCell.TextProperty, "Title");
             lstMenu.ItemSelected += LstMenu_ItemSelected;
             Flyout = new ContentPage { Title = "Menu", Content = lstMenu };
-            Detail = new NavigationPage(CriarPagina(itens[0].TargetType));
+            Detail = new NavigationPage(CriarPagina(intresponsavel > 0 ? typeof(HomePage) : itens[0].TargetType));
         }
 
         static MasterPageItem Item(string titulo, Type tipo)

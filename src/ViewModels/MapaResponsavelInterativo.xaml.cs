@@ -456,6 +456,7 @@ namespace VelnoZa.ViewModels
                             else
                             {
                                 txStatusAusencia = string.Empty;
+                                statusausencia = 0; // sem aviso hoje: o status do aluno anterior não vale para este
                             }
 
                             //Obtem a instituição do transportado

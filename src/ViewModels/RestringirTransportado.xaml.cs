@@ -189,6 +189,7 @@ namespace VelnoZa.ViewModels
                 return;
             }
 
+            intIdTransportado = (lstAluno.SelectedItem as TransportadoResponsavel).ID_TRANSPORTADO; // o aluno escolhido, não o da última linha tocada na lista
             // The one-notice-per-pupil-per-day rule is checked before the confirmation dialog, so
             // the user is never asked to confirm a notice that would be refused.
             if(await ExisteRestricaoDiaTransportado()==true)

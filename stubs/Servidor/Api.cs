@@ -56,7 +56,7 @@ public static partial class Api
     {
         Semear("Parentesco", "ID_PARENTESCO", "TX_PARENTESCO", "PAI", "MÃE", "AVÔ", "AVÓ", "TIO(A)", "IRMÃO(Ã)", "PADRASTO/MADRASTA", "OUTRO");
         Semear("Turno", "ID_TURNO", "TX_TURNO", "MATUTINO", "VESPERTINO", "NOTURNO");
-        Semear("Regiao", "ID_REGIAO", "REGIAO_DESCRICAO", "CENTRO", "NORTE", "SUL", "LESTE", "OESTE");
+        Semear("Regiao", "ID_REGIAO", "REGIAO_DESCRICAO", "Norte", "Sul", "Leste", "Oeste", "Centro");
         Semear("StatusAusencia", "ID_STATUS_AUSENCIA", "TX_STATUS", "AUSENTE ROTA DO DIA", "AUSENTE IDA", "AUSENTE RETORNO");
         app.Use(async (ctx, next) =>
         {

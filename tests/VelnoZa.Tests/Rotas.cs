@@ -7,7 +7,7 @@ namespace VelnoZa.Tests
     {
         int adm, escola;
 
-        /// <summary>Adds pupils of the school in region 2 (NORTE), going both ways on Mondays.</summary>
+        /// <summary>Adds pupils of the school in region 2 (Sul), going both ways on Mondays.</summary>
         void Alunos(int turno, params (string Nome, string Lat, string Lng)[] alunos)
         {
             foreach (var (nome, lat, lng) in alunos)
@@ -82,7 +82,7 @@ namespace VelnoZa.Tests
             Assert.Contains("EntInformada = \"6\"", Tela);
         }
 
-        /// <summary>Generates the three Monday routes of region NORTE from Avenida Paulista (for a new administrator, unless again).</summary>
+        /// <summary>Generates the three Monday routes of region Sul from Avenida Paulista (for a new administrator, unless again).</summary>
         void Gerar(bool novamente = false)
         {
             if (!novamente) Preparar();
@@ -101,7 +101,7 @@ namespace VelnoZa.Tests
             Fazer("tap mapa");
             Assert.Contains("[0] 1 | Ana Souza | Ida/Volta\n  [1] 2 | Bruno Lima | Ida/Volta\n  [2] 3 | Escola Paulista", Tela);
             var rotas = new DadosRota().GetRotasAdministrador(adm, true).Result;
-            Assert.Equal(new[] { "2.1 Segunda NORTE Rota 1", "2.2 Segunda NORTE Rota 2", "2.3 Segunda NORTE Rota 3" }, rotas.Select(r => r.TX_ROTA).OrderBy(n => n));
+            Assert.Equal(new[] { "2.1 Segunda Sul Rota 1", "2.2 Segunda Sul Rota 2", "2.3 Segunda Sul Rota 3" }, rotas.Select(r => r.TX_ROTA).OrderBy(n => n));
         }
 
         int Paradas(string rota) => new DadosTransportadoRota().GetTransportadoRotaIdRotaAlunosEscola(new DadosRota().GetRotarDescricaoAsync(rota, adm).Result.ID_ROTA).Result.Count;
@@ -112,8 +112,8 @@ namespace VelnoZa.Tests
             Gerar();
             Alunos(1, Enumerable.Range(1, 7).Select(i => ("Aluno " + i, "-23,55" + i, "-46,66" + i)).ToArray());
             Gerar(true);
-            Assert.Equal(10, Paradas("2.1 Segunda NORTE Rota 1"));
-            Assert.Equal(2, Paradas("2.3 Segunda NORTE Rota 3"));
+            Assert.Equal(10, Paradas("2.1 Segunda Sul Rota 1"));
+            Assert.Equal(2, Paradas("2.3 Segunda Sul Rota 3"));
         }
     }
 }
