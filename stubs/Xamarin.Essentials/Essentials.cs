@@ -19,7 +19,8 @@ namespace Xamarin.Essentials
 
     public static class FileSystem
     {
-        public static string AppDataDirectory => Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
+        // As on Android, the app's files folder is the one SpecialFolder.Personal names (the phone makes it at start).
+        public static string AppDataDirectory => Environment.GetFolderPath(Environment.SpecialFolder.Personal);
     }
 
     public class Placemark
