@@ -557,7 +557,7 @@ namespace VelnoZa.ViewModels
                     foreach (var dadosvencidas in contrato_parcela_atraso)
                     {
                         lstcontrato = await dadoscontrato.GetContratoId(dadosvencidas.ID_CONTRATO);
-                        if (lstcontrato.ENVIA_COBRACA_SN > 0 && Convert.ToDateTime(lstcontrato.DATA_ULTIMO_ENVIO_COBRANCA).AddDays(lstcontrato.REENVIO_APOS_DIAS) <= Convert.ToDateTime(datahorabd.DATA_ATUAL))
+                        if (lstcontrato.ENVIA_COBRACA_SN > 0 && (lstcontrato.DATA_ULTIMO_ENVIO_COBRANCA == "" || Convert.ToDateTime(lstcontrato.DATA_ULTIMO_ENVIO_COBRANCA).AddDays(lstcontrato.REENVIO_APOS_DIAS) <= Convert.ToDateTime(datahorabd.DATA_ATUAL)))
                         {
                             blnEnvia = true;
                             if (dadosvencidas.NOME_ALUNO == strNomeAluno)

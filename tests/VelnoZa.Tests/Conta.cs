@@ -129,7 +129,7 @@ namespace VelnoZa.Tests
             var responsavel = (await new DadosResponsavel().GetResponsavelEmailAsync(email)).ID_RESPONSAVEL;
             await new DadosTransportado().AddTransportadoAsync(new Transportado { NOME_ALUNO = aluno, ID_USUARIO_ADMINISTRADOR = administrador });
             var transportado = (await new DadosTransportado().GetTransportadoNomeAsync(aluno)).ID_TRANSPORTADO;
-            await new DadosContrato().AddContratoAsync(new Contrato { ID_RESPONSAVEL = responsavel, ID_TRANSPORTADO = transportado, ENVIA_COBRACA_SN = 1, REENVIO_APOS_DIAS = 5, DATA_ULTIMO_ENVIO_COBRANCA = "01-01-2020" });
+            await new DadosContrato().AddContratoAsync(new Contrato { ID_RESPONSAVEL = responsavel, ID_TRANSPORTADO = transportado, ENVIA_COBRACA_SN = 1, REENVIO_APOS_DIAS = 5, DATA_ULTIMO_ENVIO_COBRANCA = null });
             var contrato = (await new DadosContrato().GetContratoAlunoResponsavel(transportado, responsavel)).ID_CONTRATO;
             await new DadosContratoParcela().AddContratoParcelasAsync(new List<Contrato_Parcela> { new Contrato_Parcela { ID_CONTRATO = contrato, ID_RESPONSAVEL = responsavel, ID_TRANSPORTADO = transportado, NUMERO_PARCELA = 1, VALOR_PARCELA = 350, DATA_VENCIMENTO = DateTime.Today.AddDays(-1).ToString("dd-MM-yyyy") } });
             Entrar(conta.Usuario, conta.Senha);
