@@ -148,6 +148,9 @@ public static partial class Api
 
         if (verbo == "GET")
             return Consultar(r, seg, id, nid, Q, QI, Tem, rec, ref status);
+        // ASSINATURA is a required column: a signature record without an image is refused
+        if (r == "tab_administrador_assinatura" && verbo != "DELETE" && string.IsNullOrEmpty(S(JsonNode.Parse(corpo).AsObject(), "ASSINATURA")))
+        { status = 400; return "null"; }
         if (verbo == "POST")
         {
             if (rec == null) { status = 404; return "null"; }

@@ -171,11 +171,13 @@ namespace VelnoZa.Tests
         }
 
         [Fact]
-        public void AdministradorGravaDadosEAssinatura()
+        public void AdministradorSoGravaDadosComAssinatura()
         {
             EntrarAdministrador();
             Abrir("Administrador");
-            Fazer("type txResidencia Rua Augusta, 100", "type txIdentidade 123456789", "type txPrefeitura 4567", "sign", "tap Gravar", "answer Sim");
+            Fazer("type txResidencia Rua Augusta, 100", "type txIdentidade 123456789", "type txPrefeitura 4567", "tap Gravar", "answer Sim");
+            Assert.Contains("Falha ao gravar os dados.", Tela);
+            Fazer("answer Retornar", "sign", "tap Gravar", "answer Sim");
             Assert.Contains("Todos os dados foram gravados.", Tela);
             Fazer("answer Retornar");
             Assert.Contains("Alterar Assinatura", Tela);
