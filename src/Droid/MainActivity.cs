@@ -137,7 +137,7 @@ namespace VelnoZa.Droid
                     {
                         // Only the first result is read, which is coarse location; the others are
                         // ignored.
-                        if (grantResults[0] == Android.Content.PM.Permission.Granted)
+                        if (grantResults.Length > 0 && grantResults[0] == Android.Content.PM.Permission.Granted)
                         {
                             Android.Widget.Toast.MakeText(this, "Permissão concedida.", Android.Widget.ToastLength.Long).Show();
                         }
