@@ -31,7 +31,7 @@ namespace VelnoZa.Service
                 throw ex;
             }
         }
-        public Task GetCondutorDescricaoAsync(string condutordescricao)
+        public async Task GetCondutorDescricaoAsync(string condutordescricao)
         {
 
             try
@@ -40,11 +40,11 @@ namespace VelnoZa.Service
                 new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
                 using (WebClient wc = new WebClient())
                 {
-                    var json = wc.DownloadString("http://transporte-api.example:9644/api/condutor/desc/'" + condutordescricao + "'");
+                    var json = await wc.DownloadStringTaskAsync("http://transporte-api.example:9644/api/condutor/desc/'" + condutordescricao + "'");
                     CondutorCL condutor = JsonConvert.DeserializeObject<CondutorCL>(json);
                     
                 }
-                return null;
+                return;
             }
             catch (Exception ex)
             {
