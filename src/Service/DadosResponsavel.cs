@@ -42,8 +42,8 @@ namespace VelnoZa.Service
                 using (WebClient wc = new WebClient())
                 {
 
-                    client.DefaultRequestHeaders.Authorization =
-                     new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
+                    wc.Headers[HttpRequestHeader.Authorization] =
+                     new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt).ToString();
 
 
                     var json = wc.DownloadString("http://transit-api.example:9644/api/responsavel/desc/'" + Uri.EscapeDataString(responsavel1.TX_RESPONSAVEL ?? "") + "'");
