@@ -191,7 +191,12 @@ namespace VelnoZa.Service
 
                 var uri = new Uri(string.Format(url, rota.ID_ROTA));
 
-                await client.DeleteAsync(uri);
+                HttpResponseMessage response = await client.DeleteAsync(uri);
+
+                if (!response.IsSuccessStatusCode)
+                {
+                    throw new Exception("Erro ao excluir rota");
+                }
 
             }
             catch (Exception ex)
