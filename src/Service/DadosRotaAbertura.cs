@@ -85,7 +85,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transit-server.example:9644/api/rota_abertura/id_usuario_administrador/{idAdministrador}/data/{data}?idAdministrador=" + _id_administrador.ToString() + "&DataAbertura='" + _data + "'";
+                string url = "http://transit-server.example:9644/api/rota_abertura/id_usuario_administrador/" + _id_administrador.ToString() + "/data/'" + _data + "'?idAdministrador=" + _id_administrador.ToString() + "&DataAbertura='" + _data + "'";
 
                 var response = await client.GetStringAsync(url);
 
@@ -211,7 +211,12 @@ namespace VelnoZa.Service
 
                 var uri = new Uri(string.Format(_url, rota_abertura.ID_ROTA_ABERTURA));
 
-                await client.DeleteAsync(uri);
+                HttpResponseMessage response = await client.DeleteAsync(uri);
+
+                if (!response.IsSuccessStatusCode)
+                {
+                    throw new Exception("Erro ao excluir abertura de rota");
+                }
             }
             catch (Exception ex)
             {
