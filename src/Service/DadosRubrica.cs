@@ -44,7 +44,7 @@ namespace VelnoZa.Service
             {
 
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                String url = "http://transit-api.example:9644/api/" + $"Rubricas?_id_administrador={id_usuario_administrador}&_tx_descricao= {tx_descricao}";
+                String url = "http://transit-api.example:9644/api/" + $"Rubricas?_id_administrador={id_usuario_administrador}&_tx_descricao={Uri.EscapeDataString(tx_descricao)}";
                 var response = await client.GetStringAsync(url);
 
                 Rubrica rubrica =
