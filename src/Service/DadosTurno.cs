@@ -84,8 +84,12 @@ namespace VelnoZa.Service
             {
                 string url = $"http://transporte-api.example:9644/api/turno/{turno.ID_TURNO}";
 
-                await client.DeleteAsync(url);
+                HttpResponseMessage response = await client.DeleteAsync(url);
 
+                if (!response.IsSuccessStatusCode)
+                {
+                    throw new Exception("Erro ao excluir turno");
+                }
             }
             catch (Exception ex)
             {
