@@ -13,9 +13,10 @@ namespace VelnoZa.Validator
 
             cpf = cpf.Trim();
             cpf = cpf.Replace(".", "").Replace("-", "");
-            // Only dots and dashes are stripped. Any other non-digit character makes int.Parse
-            // throw.
+            // Only dots and dashes are stripped. Any other non-digit character makes the value
+            // invalid.
             if (cpf.Length != 11) return false;
+            foreach (char c in cpf) if (c < '0' || c > '9') return false;
             string tempCpf = cpf.Substring(0, 9);
             int soma = 0;
             for (int i = 0; i < 9; i++) soma += int.Parse(tempCpf[i].ToString()) * multiplicador1[i];
