@@ -47,6 +47,8 @@ namespace VelnoZa.ViewModels
 
         bool bolMensApresentada = false;
         bool blnRodar = true;
+        bool blnPaginaAtiva = true;
+        bool blnTimerAtivo = false;
 
         int intCodigoRotaAbertura = 0;
 
@@ -73,13 +75,39 @@ namespace VelnoZa.ViewModels
 
             ConsultarRemoverLancamentoInstituicao(_CodigoRotaAbertura);
 
-                // Reloads every 30 seconds while CallPosicaoAtualRota returns true; the reload is
-                // async void, so its exceptions never reach the catch there and the timer keeps
-                // running.
-                Device.StartTimer(new TimeSpan(0, 0, 30), () =>
+                // Reloads every 30 seconds while the page is shown and CallPosicaoAtualRota returns
+                // true; the reload is async void, so its exceptions never reach the catch there and
+                // the timer keeps running.
+                IniciarTimer();
+        }
+
+        void IniciarTimer()
+        {
+            if (blnTimerAtivo)
+                return;
+            blnTimerAtivo = true;
+            Device.StartTimer(new TimeSpan(0, 0, 30), () =>
+            {
+                if (!blnPaginaAtiva || !CallPosicaoAtualRota())
                 {
-                    return CallPosicaoAtualRota();
-                });
+                    blnTimerAtivo = false;
+                    return false;
+                }
+                return true;
+            });
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            blnPaginaAtiva = true;
+            IniciarTimer();
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            blnPaginaAtiva = false;
         }
 
         #endregion
