@@ -64,6 +64,9 @@ namespace VelnoZa.ViewModels
         /// stopping the page from opening.
         /// </summary>
         bool bolMensApresentada = false;
+        bool bolPaginaVisivel = true;
+        bool bolTimerAtivo = false;
+        System.Threading.SemaphoreSlim semaforoConsulta = new System.Threading.SemaphoreSlim(1, 1);
 
         string formatoData = "dd-MM-yyyy";
         string formato_data_hora = "dd-MM-yyyy HH:mm:ss";
@@ -110,6 +113,7 @@ namespace VelnoZa.ViewModels
 
                 // Device.StartTimer repeats for as long as the callback returns true. This keeps
                 // the list in sync with changes made elsewhere every 10 seconds.
+                bolTimerAtivo = true;
                 Device.StartTimer(new TimeSpan(0, 0, 10), CallConsultaCancelarMovimento);
             }
             catch
@@ -130,16 +134,41 @@ namespace VelnoZa.ViewModels
             await Navigation.PushAsync(new CancelaMapaInstituicao(intRotaAbertura));
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            bolPaginaVisivel = true;
+            if (!bolTimerAtivo)
+            {
+                bolTimerAtivo = true;
+                Device.StartTimer(new TimeSpan(0, 0, 10), CallConsultaCancelarMovimento);
+            }
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            bolPaginaVisivel = false;
+        }
+
         /// <summary>
-        /// Timer tick. Both paths return true, so a failed refresh never stops later ticks.
+        /// Timer tick. Returns false once the page is hidden; otherwise true, so a failed refresh
+        /// never stops later ticks.
         /// </summary>
         private bool CallConsultaCancelarMovimento()
         {
+            if (!bolPaginaVisivel)
+            {
+                bolTimerAtivo = false;
+                return false;
+            }
             try
             {
-                // Not awaited, so a slow refresh can still be running when the next tick starts
-                // another one.
-                ConsultarTransportados_cancelar(intCodigoRota, false);
+                // Not awaited. A tick is skipped while the previous refresh is still running.
+                if (semaforoConsulta.CurrentCount > 0)
+                {
+                    ConsultarTransportados_cancelar(intCodigoRota, false);
+                }
                 return true;
             }
             catch
@@ -397,6 +426,7 @@ namespace VelnoZa.ViewModels
             int intalunoAnt = 0;
 
             InternetDisponivel internetAcesso = new InternetDisponivel();
+            await semaforoConsulta.WaitAsync();
             try
             {
                 // Offline: the list is disabled so no boarding or cancellation can be tapped on
@@ -570,6 +600,10 @@ namespace VelnoZa.ViewModels
             {
                 return false;
             }
+            finally
+            {
+                semaforoConsulta.Release();
+            }
         }
 
         /// <summary>
@@ -719,7 +753,7 @@ namespace VelnoZa.ViewModels
                                     }
                                     //verificar se a restrição foi do responsável pelo app, ou gravado pelo condutor
                                     lsttransportadoretiradorota = await dadostransportadoretiradorota.GetTranportadoRetiradoRotaDataTransportdoResponsavelAsync(Convert.ToDateTime(DateTime.Now).ToString(formatoData), Dadostransportado.ID_TRANSPORTADO, 0, Dadostransportado.ID_STATUS_AUSENCIA, 0);
-                                    if (lsttransportadoretiradorota.Count > 0)
+                                    if (lsttransportadoretiradorota.Count > 0 && Dadostransportado.ID_STATUS_AUSENCIA != 3)
                                     {
                                         TransportadoRetiradoRota apagarRetiradoRota = new TransportadoRetiradoRota
                                         {
@@ -733,7 +767,7 @@ namespace VelnoZa.ViewModels
                                         }
                                     }
                                 }
-                                else
+                                if (Dadostransportado.ID_STATUS_AUSENCIA == 3 || !(Dadostransportado.ID_TIPO_MOVIMENTO <= 2 && Dadostransportado.ID_STATUS_AUSENCIA == 1))
                                 {
                                     // Status 2 with a movement already recorded. If today's type 2
                                     // restriction exists, a whole-day restriction (1) is written;
@@ -755,7 +789,7 @@ namespace VelnoZa.ViewModels
                                     else
                                     {
 
-                                        if (Dadostransportado.ID_TIPO_MOVIMENTO == 0) //Aguardando embarque na residência Cancelado
+                                        if (Dadostransportado.ID_TIPO_MOVIMENTO == 0 && Dadostransportado.ID_STATUS_AUSENCIA != 3) //Aguardando embarque na residência Cancelado
                                         {
                                             lsttransportadoretiradorota = await dadostransportadoretiradorota.GetTranportadoRetiradoRotaDataTransportdoResponsavelAsync(Convert.ToDateTime(DateTime.Now).ToString(formatoData), Dadostransportado.ID_TRANSPORTADO, 0, Dadostransportado.ID_STATUS_AUSENCIA, 0);
                                             if (lsttransportadoretiradorota.Count > 0)

@@ -172,6 +172,23 @@ namespace VelnoZa.Tests
         }
 
         [Fact]
+        public void RetornoPedidoDeNovoPeloResponsavelAvisaOResponsavel()
+        {
+            PrepararRota();
+            R(new DadosTransportadoRetiradoRota().AddTransportadoRetiradoRotaAsync(new TransportadoRetiradoRota { ID_TRANSPORTADO = alunos[1], ID_INSTITUICAO = escola, ID_STATUS_AUSENCIA = 3,
+                DATA_SUSPENSAO = DateTime.Today.ToString("dd-MM-yyyy"), ORIGEM = 1, NOME_ALUNO = "", TX_STATUS = "" }));
+            Entrar(usuario, senha);
+            Assert.Contains("AUSENTE RETORNO", Fazer("pick lstRota 0"));
+            Fazer("answer Continuar");
+            Esperar(6500);
+            Fazer("gps -23.5614 -46.6559", "tap Iniciar Serviço", "answer Sim");
+            Ate("PRÓXIMO: 1 PEDRO");
+            Assert.Contains("solicitação de não retorno", Fazer("tab 2", "select LstListaTranspRota 1"));
+            Fazer("answer Sim");
+            Assert.Contains("Lucas solicitou o embarque de retorno", Pushes());
+        }
+
+        [Fact]
         public void OpcoesDoMapaAvisamResponsavelELegendaMostraPinos()
         {
             PrepararRota();
