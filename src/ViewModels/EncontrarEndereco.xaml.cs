@@ -380,6 +380,8 @@ namespace VelnoZa.ViewModels
 
         private async void entEstado_SelectedIndexChanged(object sender, EventArgs e)
         {
+            try
+            {
             // SelectedIndex is -1 when nothing is selected, and then SelectedItem would be null.
             if (entEstado.SelectedIndex >= 0)
             {
@@ -400,6 +402,11 @@ namespace VelnoZa.ViewModels
 
                 entCidade.IsEnabled = true;
 
+            }
+            }
+            catch
+            {
+                await DisplayAlert("Atenção", "Erro ao carregar cidades.", "Continuar");
             }
         }
 
