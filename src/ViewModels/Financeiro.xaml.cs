@@ -392,8 +392,8 @@ namespace VelnoZa.ViewModels
 
                     // Distance is the first nonzero odometer minus the last one read, e.g. 12000 -
                     // 10000 = 2000 km. With a single row, the last odometer stays 0 and the
-                    // distance equals that row's odometer.
-                    lngKmPercorrido = lngOdometroPrimeiro - lngOdometro_Ultimo;
+                    // distance is 0.
+                    lngKmPercorrido = lngOdometro_Ultimo > 0 ? lngOdometroPrimeiro - lngOdometro_Ultimo : 0;
 
                     if (dblGastoCombustivel > 0 && lngKmPercorrido > 0)
                     {
@@ -694,18 +694,23 @@ namespace VelnoZa.ViewModels
                 intCodLancamento = lancamento.ID_LANCAMENTO;
                 intCodigoVeiculo = lancamento.ID_VEICULO;
 
-                // An entry with no vehicle keeps the description from the previous selection, and
-                // that description is then matched in the picker below.
+                // An entry with no vehicle clears the picker selection, and no vehicle is then
+                // matched in the picker below.
                 if (intCodigoVeiculo > 0)
                 {
                     veiculo = await dadosveiculo.GetVeiculoAsync(intCodigoVeiculo, intCodigoAdministrador);
                     strVeiculoDescricao = veiculo[0].TX_VEICULO;
                 }
+                else
+                {
+                    strVeiculoDescricao = string.Empty;
+                    lstVeiculo.SelectedIndex = -1;
+                }
 
                 // Reloads the full vehicle list, because the call above returns only the one
                 // vehicle.
                 veiculo = await dadosveiculo.GetVeiculoAsync(0, intCodigoAdministrador);
-                for (int i = 0; i < lstVeiculo.Items.Count; i++)
+                for (int i = 0; intCodigoVeiculo > 0 && i < lstVeiculo.Items.Count; i++)
                 {
                     // Each index change fires lstVeiculo_SelectedIndexChanged, which can fill
                     // txOdometro with the last recorded odometer while blnAlterar_Lancamento is
