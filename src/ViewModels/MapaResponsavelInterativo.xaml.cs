@@ -107,6 +107,7 @@ namespace VelnoZa.ViewModels
         int intIdxMonitor = 0;
         bool blnAjustou = false;
         int intMovantes = 0;
+        bool blnConsultando = false;
 
         #endregion
 
@@ -159,8 +160,7 @@ namespace VelnoZa.ViewModels
                 lstmarcadoresmapa = new ObservableCollection<MarcadoresMapa>();
                 // Both timers keep running only while their callbacks return true. Setting
                 // App.AtivaTread to false stops both at their next tick. CallWebService does not
-                // await the query it starts, so a slow query can overlap with the next 5-second
-                // tick.
+                // await the query it starts; a tick that finds a query still running is skipped.
                 Device.StartTimer(TimeSpan.FromSeconds(5), CallWebService);
                 Device.StartTimer(TimeSpan.FromSeconds(60), ObterMinitos);
             }
@@ -232,12 +232,16 @@ namespace VelnoZa.ViewModels
             {
                 if (App.AtivaTread)
                 {
+                    if (blnConsultando)
+                    {
+                        return true;
+                    }
+                    blnConsultando = true;
                     // Consulta transportado pelo códgo do responsavel e mostra tela inical se passar                 
                     lstmarcadoresmapa.Clear();
-                    // The returned Task is dropped, so the timer keeps firing no matter how the
-                    // query ends. The query stops the polling only by setting App.AtivaTread or by
-                    // navigating away.
-                    ConsultarTransportadoResponsavel(intCodigoResponsavel);
+                    // The timer keeps firing no matter how the query ends. The query stops the
+                    // polling only by setting App.AtivaTread or by navigating away.
+                    ConsultarTransportadoResponsavel(intCodigoResponsavel).ContinueWith(t => blnConsultando = false);
                     return true;
                 }
                 else
@@ -627,6 +631,15 @@ namespace VelnoZa.ViewModels
                                     {
 
                                         intOperacao = lstrotamovimento[0].ID_TIPO_MOVIMENTO;
+                                        if (intOperacao != aux_cod_operacao)
+                                        {
+                                            blnChegada = false;
+                                            blnAjustou = false;
+                                            dbldistancia = -1;
+                                            blnDistancia = false;
+                                            intMinutosContar = 0;
+                                            dblMinitos = 0;
+                                        }
                                         switch (lstrotamovimento[0].ID_TIPO_MOVIMENTO)
                                         {
                                             case 1:
@@ -866,9 +879,8 @@ namespace VelnoZa.ViewModels
                                 }
                                 aux_idrota = intIdRota;
                                 aux_id_transportado = intidtransportado;
-                                // This line assumes lstrotamonitor is not null. A missing monitor
-                                // row throws here, and the outer catch leaves the page.
-                                aux_int_sequencia_atual = lstrotamonitor.SEQUENCIA_ATUAL;
+                                // A missing monitor row keeps the previous value.
+                                if (lstrotamonitor != null) aux_int_sequencia_atual = lstrotamonitor.SEQUENCIA_ATUAL;
                                 aux_int_seqaluno = intSequenciaAluno;
                                 aux_int_sequescola = intSequenciaEscola;
                                 aux_cod_operacao = intOperacao;
