@@ -171,8 +171,8 @@ namespace VelnoZa.ViewModels
 
         /// <summary>
         /// Sends the notice to each guardian with a non-empty token, skipping children the day's
-        /// movement or pickup records mark as absent or collected. Any exception stops the loop
-        /// silently, so guardians after the failing one get nothing.
+        /// movement or pickup records mark as absent or collected. An exception for one guardian
+        /// skips only that guardian, and an alert reports it after the loop.
         /// </summary>
         public async Task EnviarMensagem(string _strMensagem)
         {
@@ -189,8 +189,11 @@ namespace VelnoZa.ViewModels
                 // is fetched once for the whole batch.
                 datahorabd = await dadosadministrador.GetDataHoraBdAsync();
 
+                bool blnFalhaResponsavel = false;
                 foreach (TransportadoResponsavelSMS lerResponsaveis in transportadoresponsavelicms)
                 {
+                    try
+                    {
                     // Only empty tokens are skipped here; a null token passes and is rejected
                     // later in EnviarPush.
                     if (lerResponsaveis.TOKEN != "")
@@ -288,11 +291,21 @@ namespace VelnoZa.ViewModels
                         }
 
                     }
+                    }
+                    catch
+                    {
+                        blnFalhaResponsavel = true;
+                    }
 
+                }
+                if (blnFalhaResponsavel)
+                {
+                    await DisplayAlert("Atenção", "Ocorreu um problema ao enviar notificação para alguns responsáveis.", "Continuar");
                 }
             }
             catch
             {
+                await DisplayAlert("Atenção", "Falha ao enviar notificação. Faça novamente.", "Continuar");
             }
         }
        
