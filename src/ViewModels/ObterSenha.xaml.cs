@@ -301,6 +301,7 @@ namespace VelnoZa.ViewModels {
 			{
 				retirar();
 				BtnProcessar.IsEnabled = true;
+				await DisplayAlert("ATENÇÃO", "Não foi possível recuperar a senha. Tente novamente.", "Continuar");
 			}
 		}
 
