@@ -93,6 +93,7 @@ namespace VelnoZa.ViewModels {
             } else {
                 lblMulta.Text = "Multa: " + _multa_atraso.ToString("C");
                 lblJuro.Text = "Juros: " + _juros_atraso.ToString("C");
+                dblTotalPagar = _valor_pago;
                 lblTotal.Text = "Valor Total: " + _valor_pago.ToString("C");
                 // The stored payment modality is used directly as a picker index, so it only
                 // matches when the list order lines up with those ids.

@@ -138,6 +138,7 @@ namespace VelnoZa.Tests
             var dias = (DateTime.Today - DateTime.Today.AddMonths(-3)).Days;
             Assert.Contains("Vencida a " + dias + " Dias.", Tela);
             Fazer("pick lstTipoPagamento 3", "tap Processar", "answer Retornar");
+            Fazer("select lvParcela 0", "tap Processar", "answer Retornar"); // the paid instalment processed again keeps its value
             var pago = (300 * 1.02 + 3.0 / 30 * dias).ToString("C", new CultureInfo("pt-BR"));
             Assert.Contains("comunicou Pix da parcela 1 no Valor Total: " + pago, Email(a.Email));
             Fazer("menu", "select lstMenu 9", "tab 3", "date pckData_inicial " + Dia(DateTime.Today.AddYears(-1)), "pick lstVeiculoGrafico 0", "tap Processar");
