@@ -154,7 +154,26 @@ namespace VelnoZa.ViewModels
             // The button stays disabled while validation and saving run, so a second tap cannot
             // submit twice. Every path that ends the attempt enables it again.
             BtnGravaResponsavel.IsEnabled = false;
-            if (await ValidarDadosDigitados() == false)
+            bool dadosValidos;
+            try
+            {
+                dadosValidos = await ValidarDadosDigitados();
+            }
+            catch (System.Exception)
+            {
+                if (bolMensApresentada == false)
+                {
+                    bolMensApresentada = true;
+                    await DisplayAlert("Internet indisponível", "Aplicativo sem comunicação com servidor de dados.", "OK");
+                }
+                else
+                {
+                    await DisplayAlert("Responsável", "Falha ao gravar responsável. Tente novamente.", "Continuar");
+                }
+                this.BtnGravaResponsavel.IsEnabled = true;
+                return;
+            }
+            if (dadosValidos == false)
             {
                 // Validation can return false with no message. In that case the save goes ahead.
                 if (texto_erro != string.Empty)
