@@ -66,9 +66,8 @@ namespace VelnoZa.ViewModels
                 {
                     var _telefone = _responsavelativo.TELEFONE_CELULAR_RESPONSAVEL;
 
-                    // A null number passes this check, is concatenated as "+55" alone and is
-                    // dialed.
-                    if (_telefone != string.Empty)
+                    // A null or empty number is skipped and nothing is dialed.
+                    if (!string.IsNullOrEmpty(_telefone))
                     {
                         // Prepends the Brazil country code, e.g. "11987654321" becomes
                         // "+5511987654321"; a number that already carries a prefix gets it twice.
