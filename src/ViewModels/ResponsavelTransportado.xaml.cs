@@ -565,11 +565,10 @@ namespace VelnoZa.ViewModels
                 if ((lat == 0 && blnAlterar == false) || blnVerificouMapa == false)
                 {
                     // Edit-mode escape from the map check: if the transport address still matches
-                    // the first row of the loaded list, saving goes ahead without a fresh map
-                    // check. The comparison is against transportado[0], the first student in the
-                    // list, not the student being edited, so it throws if the list is empty or was
-                    // never loaded.
-                    if (txtTransporte.Text.Trim() != transportado[0].ENDERECO_PARA_TRANSPORTE.Trim())
+                    // the loaded row of the student being edited and coordinates are present,
+                    // saving goes ahead without a fresh map check.
+                    Transportado transportadoAtual = transportado?.FirstOrDefault(item => item.ID_TRANSPORTADO == intCodigoTransportado);
+                    if (lat == 0 || blnAlterar == false || transportadoAtual == null || txtTransporte.Text.Trim() != transportadoAtual.ENDERECO_PARA_TRANSPORTE.Trim())
                     {
                         await DisplayAlert("OBRIGATÓRIO", "Antes de gravar, clique em CONFIRMAR ENDEREÇO e visualize no mapa a residência do aluno (ponto VERMELHO) e escola (ponto AZUL).\nUtilize as teclas (+ -) na parte inferior direita do mapa para ajustar o zoom e confirmar se a posição  dos pontos estão corretas no mapa.", "Retornar");
                         return;
@@ -676,15 +675,10 @@ namespace VelnoZa.ViewModels
             catch (Exception)
             {
                 blnVerificouMapa = false;
-                // bolMensApresentada is shared with the connection messages and is never reset, so
-                // after any one of them has been shown, a later save failure shows no alert and
-                // leaves the save button disabled.
-                if (!bolMensApresentada)
-                {
-                    bolMensApresentada = true;
-                    await DisplayAlert("Atenção", "Verifique os dados digitados", "OK");
-                    BtnGravaResponsavel.IsEnabled = true;
-                }
+                // Every save failure shows the alert and re-enables the save button, independent
+                // of the connection messages.
+                await DisplayAlert("Atenção", "Verifique os dados digitados", "OK");
+                BtnGravaResponsavel.IsEnabled = true;
             }
         }
         private void LimparDados()
