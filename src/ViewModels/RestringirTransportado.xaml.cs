@@ -123,7 +123,15 @@ namespace VelnoZa.ViewModels
                 var transportado = lstAluno.SelectedItem as TransportadoResponsavel;
                 intIdTransportado = transportado.ID_TRANSPORTADO;
 
-                lstalunoescolhido = await dadostransportado.GetTransportadoAsync(intIdTransportado, 0);
+                try
+                {
+                    lstalunoescolhido = await dadostransportado.GetTransportadoAsync(intIdTransportado, 0);
+                }
+                catch
+                {
+                    await DisplayAlert("Sem acesso", "Falha ao consutar os dados. Favor repetir o procedimento.", "Continuar");
+                    return;
+                }
                 if (lstalunoescolhido.Count>0) {
                     // DayOfWeek is 0 for Sunday, so 1..6 map Monday..Saturday; Sunday and any
                     // unmatched day leave blbCarregaTodas false, which restricts the picker to the
@@ -205,7 +213,16 @@ namespace VelnoZa.ViewModels
             
             // The pupil is fetched again so institution and name come from the server;
             // transportado[0] assumes at least one row comes back for the chosen ID.
-            transportado = await dadostransportado.GetTransportadoAsync(intIdTransportado, 0);
+            try
+            {
+                transportado = await dadostransportado.GetTransportadoAsync(intIdTransportado, 0);
+            }
+            catch
+            {
+                await DisplayAlert("Sem acesso", "Falha ao consutar os dados. Favor repetir o procedimento.", "Continuar");
+                BtnInformar.IsEnabled = true;
+                return;
+            }
             // GravarRegistroInformacao is async void and is not awaited, so the button is enabled
             // again before the save finishes.
             GravarRegistroInformacao(intIdTransportado, intIdStatusAusencia, pckData.Date.ToString(), transportado[0].ID_INSTITUICAO, transportado[0].NOME_ALUNO, lstRestricao.Items[lstRestricao.SelectedIndex].ToString());
@@ -334,13 +351,13 @@ namespace VelnoZa.ViewModels
         {
             mostrar();
             String formato_so_data = "dd-MM-yyyy";
-            datahorabd = await dadosadministrador.GetDataHoraBdAsync();
-
-            // Notices dated before the server's current date are dropped from the list; the server
-            // clock is used instead of the device clock.
-            DateTime strDataHoje = DateTime.Parse(datahorabd.DATA_ATUAL);
             try
             {
+                datahorabd = await dadosadministrador.GetDataHoraBdAsync();
+
+                // Notices dated before the server's current date are dropped from the list; the server
+                // clock is used instead of the device clock.
+                DateTime strDataHoje = DateTime.Parse(datahorabd.DATA_ATUAL);
                 int intadministrador;int intresp;
                 ListaJaInformados.Clear();                
                 // An administrator's code is sent in the administrator slot and a guardian's in
