@@ -218,27 +218,40 @@ namespace VelnoZa.ViewModels
             // 3. The sequencing methods index escola_Alunos_lista with positions taken from these
             // filtered lists, so those positions match only while each filtered list is a prefix
             // of the full list.
-            if (blnGeraRota1)
+            try
             {
-                // The school totals are rebuilt before each route's sequencing runs, because
-                // HabilitarEscolaDesembarque reads escola_sequencia_numalunos for the current
-                // list.
-                await GerarTotalizadorEscolaSequenciaAlunos(escola_Alunos_lista.Where(P => P.NUMERO_ROTA == 1).ToList(), 1);
-                await GerarSequenciaAlunosEscola_Rota1(escola_Alunos_lista.Where(P => P.NUMERO_ROTA == 1).ToList(), 1);
+                if (blnGeraRota1)
+                {
+                    // The school totals are rebuilt before each route's sequencing runs, because
+                    // HabilitarEscolaDesembarque reads escola_sequencia_numalunos for the current
+                    // list.
+                    await GerarTotalizadorEscolaSequenciaAlunos(escola_Alunos_lista.Where(P => P.NUMERO_ROTA == 1).ToList(), 1);
+                    await GerarSequenciaAlunosEscola_Rota1(escola_Alunos_lista.Where(P => P.NUMERO_ROTA == 1).ToList(), 1);
+                }
+                if (blnGeraRota2)
+                {
+                    await GerarTotalizadorEscolaSequenciaAlunos(escola_Alunos_lista.Where(P => P.NUMERO_ROTA <= 2).ToList(), 2);
+                    await GerarSequenciaAlunosEscola_Rota2(escola_Alunos_lista.Where(P => P.NUMERO_ROTA <= 2).ToList(), 2);
+                }
+                if (blnGeraRota3)
+                {
+                    await GerarTotalizadorEscolaSequenciaAlunos(escola_Alunos_lista.Where(P => P.NUMERO_ROTA <= 2).ToList(), 3);
+                    await GerarSequenciaAlunosEscola_Rota3(escola_Alunos_lista.Where(P => P.NUMERO_ROTA <= 3).ToList(), 3);
+                }
             }
-            if (blnGeraRota2)
+            catch
             {
-                await GerarTotalizadorEscolaSequenciaAlunos(escola_Alunos_lista.Where(P => P.NUMERO_ROTA <= 2).ToList(), 2);
-                await GerarSequenciaAlunosEscola_Rota2(escola_Alunos_lista.Where(P => P.NUMERO_ROTA <= 2).ToList(), 2);
-            }
-            if (blnGeraRota3)
-            {
-                await GerarTotalizadorEscolaSequenciaAlunos(escola_Alunos_lista.Where(P => P.NUMERO_ROTA <= 2).ToList(), 3);
-                await GerarSequenciaAlunosEscola_Rota3(escola_Alunos_lista.Where(P => P.NUMERO_ROTA <= 3).ToList(), 3);
+                await DisplayAlert("Atenção", "Falha ao gerar a rota, tente novamente.", "OK");
+                return;
             }
             // Saves every route in the list. Only routes flagged by CompararAlunosEscolasGravadas
             // have their headers and stops written again.
             var retorno = await Gravar_Cabecalho_Alunos_Escolas_Rota(escola_Alunos_lista.ToList());
+            if (retorno == false)
+            {
+                await DisplayAlert("Atenção", "Falha ao gravar as rotas, tente novamente.", "OK");
+                return;
+            }
            
             // Five tabs means two form tabs plus three map tabs from an earlier generation.
             // Removing index 2 three times drops the old maps before new ones are added.
@@ -663,13 +676,18 @@ namespace VelnoZa.ViewModels
                         slider.Value = Convert.ToDouble(intSequenciaRota);
                     }
                     // Forces another pass while fewer stops than slider.Maximum have been
-                    // sequenced, even when no candidate turned up in this pass.
+                    // sequenced. A pass with no candidate ends the loop, since the next pass
+                    // would find the same rows.
                     if (slider.Maximum > intSequenciaRota)
                     {
                         if (blnProcessarLoop == false)
                         {
                             blnProcessarLoop = true;
                         }
+                    }
+                    if (intSequenciaMenorDistancia == 0)
+                    {
+                        blnProcessarLoop = false;
                     }
                 }
                 LstTransportadoRota.ItemsSource = null;
@@ -678,7 +696,8 @@ namespace VelnoZa.ViewModels
             }
             catch
             {
-
+                stkGauge.IsVisible = false;
+                throw;
             }
         }
         /// <summary>
@@ -899,6 +918,10 @@ namespace VelnoZa.ViewModels
                             blnProcessarLoop = true;
                         }
                     }
+                    if (intSequenciaMenorDistancia == 0)
+                    {
+                        blnProcessarLoop = false;
+                    }
                 }
                 LstTransportadoRota.ItemsSource = null;
                 LstTransportadoRota.ItemsSource = escola_Alunos_lista;
@@ -906,11 +929,12 @@ namespace VelnoZa.ViewModels
             }
             catch
             {
-
+                stkGauge.IsVisible = false;
+                throw;
             }
         }
         /// <summary>
-        /// Takes the accumulated travel seconds, adds their minutes component to today's 11:20 and
+        /// Takes the accumulated travel seconds, adds them as whole minutes to today's 11:20 and
         /// returns true when the result is later than 12:20. The date is rebuilt from the pt-BR
         /// short date, so the times are measured from local midnight. Any exception returns false.
         /// </summary>
@@ -919,7 +943,7 @@ namespace VelnoZa.ViewModels
             try
             {
                 TimeSpan interval = TimeSpan.FromSeconds(_segundos_somar);
-                int totalMinutos = interval.Minutes;
+                int totalMinutos = (int)interval.TotalMinutes;
                 var _hoje = DateTime.Now;
                 var dataHoraString = _hoje.ToString("d", new CultureInfo("pt-BR"));
                 _hoje = Convert.ToDateTime(dataHoraString);
@@ -1098,6 +1122,10 @@ namespace VelnoZa.ViewModels
                             blnProcessarLoop = true;
                         }
                     }
+                    if (intSequenciaMenorDistancia == 0)
+                    {
+                        blnProcessarLoop = false;
+                    }
                 }
                 LstTransportadoRota.ItemsSource = null;
                 LstTransportadoRota.ItemsSource = escola_Alunos_lista;
@@ -1105,7 +1133,8 @@ namespace VelnoZa.ViewModels
             }
             catch
             {
-
+                stkGauge.IsVisible = false;
+                throw;
             }
         }
         /// <summary>
@@ -1542,10 +1571,18 @@ namespace VelnoZa.ViewModels
             bool blnGerar = true;
             // The server date, not the device date, decides which year the generation count
             // belongs to.
-            datahorabd = await dadosAdministrador.GetDataHoraBdAsync();
-            escola_Alunos_lista.Clear();
-            var d = MontarNome(1);
-            descricaorota = await dadosrota.GetRotarDescricaoAsync(d.Trim(), intIdUsuario);
+            try
+            {
+                datahorabd = await dadosAdministrador.GetDataHoraBdAsync();
+                escola_Alunos_lista.Clear();
+                var d = MontarNome(1);
+                descricaorota = await dadosrota.GetRotarDescricaoAsync(d.Trim(), intIdUsuario);
+            }
+            catch
+            {
+                await DisplayAlert("Internet indisponível", "Aplicativo sem comunicação com servidor de dados.", "Continuar");
+                return;
+            }
             if (descricaorota != null)
             {
                 if (descricaorota.ANO == DateTime.Parse(datahorabd.DATA_ATUAL).Year)
@@ -1583,6 +1620,7 @@ namespace VelnoZa.ViewModels
             {
                 LstTransportadoRota.ItemsSource = null;
                 escola_Alunos_lista.Clear();
+                aluno_escola_rota.Clear();
                 bool blnLidaRota1 = false;
                 // Builds the list for three routes in order, using a second pass to cover route 2.
                 // Pass 1 reads turn 1 as route 1 with ROTA2_REF_ROTA1 = 0. Pass 2 reads turn 1
