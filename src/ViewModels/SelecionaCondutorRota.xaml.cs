@@ -299,12 +299,12 @@ namespace VelnoZa.ViewModels
                         return;
                     }
 
-               // When today's list is at least as long as the snapshot, only new or changed
-               // entries are announced, and only those with ORIGEM 1. Otherwise, snapshot entries
-               // missing from today's list are announced as removed, whatever their origin.
-               // Example: snapshot {A:1}, today {A:2, C:3}. Since 2 >= 1, A and C are announced if
-               // they have ORIGEM 1, and nothing is called removed.
-               if (lsttransportadoretiradorota.Count >= lstrestricaocopia.Count)
+               // New or changed entries in today's list are announced, and only those with
+               // ORIGEM 1. Snapshot entries missing from today's list are also announced as
+               // removed, whatever their origin.
+               // Example: snapshot {A:1}, today {A:2, C:3}. A and C are announced if they have
+               // ORIGEM 1, and A:1 is called removed.
+               if (lsttransportadoretiradorota.Count > 0)
                 {
                     foreach (TransportadoRetiradoRota dadosconferir_bd in lsttransportadoretiradorota)
                     {
@@ -343,7 +343,7 @@ namespace VelnoZa.ViewModels
                         }
                     }
                 }
-                else
+                if (lstrestricaocopia.Count > 0)
                 {
                     foreach (RestricaoCopia dadosconferircopia in lstrestricaocopia)
                     {
@@ -618,7 +618,7 @@ namespace VelnoZa.ViewModels
                             // A non-success status shows a toast for that student and the loop
                             // goes on. An exception stops the remaining sends and shows a single
                             // alert.
-                            HttpResponseMessage resposta = client.PostAsync("send", conteudo).Result;
+                            HttpResponseMessage resposta = await client.PostAsync("send", conteudo);
 
                             if (!resposta.IsSuccessStatusCode)
                             {
