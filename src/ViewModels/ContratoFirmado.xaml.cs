@@ -205,9 +205,9 @@ namespace VelnoZa.ViewModels
         {
             try
             {
-                if (lstResponsav15el.SelectedIndex >= 0)
+                if (lstResponsavel.SelectedIndex >= 0)
                 {
-                    ApresentarResponsavelTransportado responsavel = (ApresentarResponsavelTransportado)lstResponsav15el.SelectedItem;
+                    ApresentarResponsavelTransportado responsavel = (ApresentarResponsavelTransportado)lstResponsavel.SelectedItem;
                     intCodigoResponsavel = responsavel.CodigoResponsavel;
                     // The contract text and the e-mail use the chosen guardian's data.
                     responsavelPorCodigo = await dadosresponsavel.GetResponsavelIdAsync(intCodigoResponsavel, intcodigoadministrador);
@@ -1184,7 +1184,7 @@ namespace VelnoZa.ViewModels
                 strHTML.Html = strHTML.Html + "</span></p>";
             }
 
-            if (lstResponsav15el.SelectedIndex >= 0)
+            if (lstResponsavel.SelectedIndex >= 0)
             {
                 strHTML.Html = strHTML.Html + "<p class=MsoNormal style='margin-bottom:0cm;margin-bottom:.0001pt;text-align:";
                 strHTML.Html = strHTML.Html + "justify;line-height:normal'><span style='font-size:12.0pt;font-family:";
@@ -1193,10 +1193,10 @@ namespace VelnoZa.ViewModels
                 strHTML.Html = strHTML.Html + " color:black'>";
                 // The guardian name comes from LstResponsavelEscolhido, the same collection bound
                 // to the picker, so the indexes match.
-                strHTML.Html = strHTML.Html + "Contratante: <b>" + TextoHtml(LstResponsavelEscolhido[lstResponsav15el.SelectedIndex].NomeResponsavel) + "</b>";
+                strHTML.Html = strHTML.Html + "Contratante: <b>" + TextoHtml(LstResponsavelEscolhido[lstResponsavel.SelectedIndex].NomeResponsavel) + "</b>";
                 strHTML.Html = strHTML.Html + "</span></p>";
             }
-            // responsavelPorCodigo holds the guardian chosen in lstResponsav15el, and entry 0 is
+            // responsavelPorCodigo holds the guardian chosen in lstResponsavel, and entry 0 is
             // the one used.
             if (responsavelPorCodigo != null)
             {
@@ -1524,8 +1524,8 @@ namespace VelnoZa.ViewModels
                 // clears the form fields and the edit mode.
                 if (blnlimpalista)
                 {
-                    lstResponsav15el.ItemsSource = null;
-                    lstResponsav15el.SelectedIndex = -1;
+                    lstResponsavel.ItemsSource = null;
+                    lstResponsavel.SelectedIndex = -1;
                     lstContrato.ItemsSource = null;
                     lstContrato.SelectedIndex = -1;
                     lvParcela.ItemsSource = null;
@@ -1561,7 +1561,7 @@ namespace VelnoZa.ViewModels
             string strMensagem = string.Empty;
             try
             {
-                if (lstResponsav15el.SelectedIndex == -1)
+                if (lstResponsavel.SelectedIndex == -1)
                 {
                     strMensagem = "Informe o responsável.\n";
                 }
@@ -2356,16 +2356,16 @@ namespace VelnoZa.ViewModels
                         }
                         cont++;
                     }
-                    lstResponsav15el.ItemsSource = LstResponsavelEscolhido;
+                    lstResponsavel.ItemsSource = LstResponsavelEscolhido;
                     if (_id_responavel > 0)
                     {
                         // Setting the index fires lstResponsavel_SelectedIndexChanged, which
                         // stores the guardian code and rebuilds the contract text.
-                        lstResponsav15el.SelectedIndex = idx;
+                        lstResponsavel.SelectedIndex = idx;
                     }
                     else
                     {
-                        lstResponsav15el.Focus();
+                        lstResponsavel.Focus();
                     }
                 }
             }

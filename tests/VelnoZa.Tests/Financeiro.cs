@@ -109,7 +109,7 @@ namespace VelnoZa.Tests
             R(new DadosContratoFoto().AddContratoAssinaturaAsync(new ContratoFoto { ID_CONTRATO = Contrato(bia, ana, (DateTime.Today, 100)), FOTO = "AAEC" }));
             EntrarNoMenu(11);
             Fazer("type txResidencia Rua das Flores 100", "type txIdentidade 123456789", "type txPrefeitura 4455", "sign", "tap Gravar", "answer Sim", "answer Retornar");
-            Fazer("menu", "select lstMenu 8", "pick lstAluno 0", "pick lstAluno 1", "pick lstResponsav15el 0", "type txParcela 4", "type txValor 1000",
+            Fazer("menu", "select lstMenu 8", "pick lstAluno 0", "pick lstAluno 1", "pick lstResponsavel 0", "type txParcela 4", "type txValor 1000",
                 "date pckDataPrimeroVencimento " + Dia(DateTime.Today), "switch swMultaAtraso on", "switch swJurosAtraso on", "tap Visualizar Parcelas");
             Assert.Contains("lvParcela: 4 linhas", Tela);
             Assert.Contains("[3] 4 | " + DateTime.Today.AddMonths(3).ToString("dd-MM-yyyy") + " | 250,00", Tela);
@@ -177,7 +177,7 @@ namespace VelnoZa.Tests
             int pedro = Aluno("Pedro");
             Responsavel("Joao", "11911112222", pedro);
             EntrarNoMenu(8);
-            Fazer("pick lstResponsav15el 0", "type txParcela 3", "type txValor 1000", "date pckDataPrimeroVencimento 31/01/2030",
+            Fazer("pick lstResponsavel 0", "type txParcela 3", "type txValor 1000", "date pckDataPrimeroVencimento 31/01/2030",
                 "switch swReajuste on", "date pckDataReajuste 01/03/2030", "type txValorReajuste 10", "tap Visualizar Parcelas");
             Assert.Contains("[0] 1 | 31-01-2030 | 333,33", Tela);
             Assert.Contains("[1] 2 | 28-02-2030 | 333,33", Tela);
