@@ -6,7 +6,7 @@ using Xamarin.Forms;
 
 namespace VelnoZa.Tests
 {
-    /// <summary>Registry jobs of an administrator (issue 6): drivers, vehicles, schools, guardians, pupils, address finder.</summary>
+    /// <summary>Registry jobs of an administrator: drivers, vehicles, schools, guardians, pupils, address finder.</summary>
     public class Cadastros : Aparelho
     {
         const string Paulista = "Avenida Paulista,1000,Bela Vista,São Paulo,SP,01310-100";
