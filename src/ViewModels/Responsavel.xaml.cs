@@ -161,16 +161,7 @@ namespace VelnoZa.ViewModels
             }
             catch (System.Exception)
             {
-                if (bolMensApresentada == false)
-                {
-                    bolMensApresentada = true;
-                    await DisplayAlert("Internet indisponível", "Aplicativo sem comunicação com servidor de dados.", "OK");
-                }
-                else
-                {
-                    await DisplayAlert("Responsável", "Falha ao gravar responsável. Tente novamente.", "Continuar");
-                }
-                this.BtnGravaResponsavel.IsEnabled = true;
+                await AvisarFalhaGravacao();
                 return;
             }
             if (dadosValidos == false)
@@ -221,19 +212,26 @@ namespace VelnoZa.ViewModels
             }
             catch (System.Exception)
             {
-                // Only the first failure shows the connectivity message. Later save failures show
-                // a generic retry message instead.
-                if (bolMensApresentada == false)
-                {
-                    bolMensApresentada = true;
-                    await DisplayAlert("Internet indisponível", "Aplicativo sem comunicação com servidor de dados.", "OK");
-                }
-                else
-                {
-                    await DisplayAlert("Responsável", "Falha ao gravar responsável. Tente novamente.", "Continuar");
-                }
-                this.BtnGravaResponsavel.IsEnabled = true;
+                await AvisarFalhaGravacao();
             }
+        }
+
+        /// <summary>
+        /// A failed validation lookup or save. Only the first failure shows the connectivity
+        /// message; later ones show a generic retry message instead. Gravar is enabled again.
+        /// </summary>
+        private async Task AvisarFalhaGravacao()
+        {
+            if (bolMensApresentada == false)
+            {
+                bolMensApresentada = true;
+                await DisplayAlert("Internet indisponível", "Aplicativo sem comunicação com servidor de dados.", "OK");
+            }
+            else
+            {
+                await DisplayAlert("Responsável", "Falha ao gravar responsável. Tente novamente.", "Continuar");
+            }
+            this.BtnGravaResponsavel.IsEnabled = true;
         }
 
         private async void BtnExcluirResponsavel_Clicked(object sender, EventArgs e)
