@@ -582,9 +582,10 @@ namespace VelnoZa.ViewModels
                 intSequenciaMenorDistancia = 0;
                 blnEscolaForaRota = false;
                 intIdx = -1;
-                // slider.Maximum is the number of passes expected. The loop keeps running while
-                // fewer stops than this have been sequenced.
-                slider.Maximum = Convert.ToUInt16(lista_aluno_escola_codigoRota.Where(P => P.LATITUDE_ENDERECO != null || P.LATITUDE_ENDERECO_TRANSPORTE != null && P.NUMERO_ROTA == 1).Count());
+                // slider.Maximum is the number of passes expected, at least 1 because the Slider
+                // refuses a Maximum not above its Minimum (0) and a route may have no stops. The
+                // loop keeps running while fewer stops than this have been sequenced.
+                slider.Maximum = Math.Max(1d, Convert.ToUInt16(lista_aluno_escola_codigoRota.Where(P => P.LATITUDE_ENDERECO != null || P.LATITUDE_ENDERECO_TRANSPORTE != null && P.NUMERO_ROTA == 1).Count()));
                 while (blnProcessarLoop == true)
                 {
                     blnProcessarLoop = false;
@@ -729,7 +730,7 @@ namespace VelnoZa.ViewModels
                 intSequenciaMenorDistancia = 0;
                 blnEscolaForaRota = false;
                 intIdx = -1;
-                slider.Maximum = Convert.ToUInt16(lista_aluno_escola_codigoRota.Where(P => P.LATITUDE_ENDERECO != null || P.LATITUDE_ENDERECO_TRANSPORTE != null && P.NUMERO_ROTA == 2).Count());
+                slider.Maximum = Math.Max(1d, Convert.ToUInt16(lista_aluno_escola_codigoRota.Where(P => P.LATITUDE_ENDERECO != null || P.LATITUDE_ENDERECO_TRANSPORTE != null && P.NUMERO_ROTA == 2).Count()));
                 foreach (var rotaTransportados in lista_aluno_escola_codigoRota)
                 {
                     intIdx++;
@@ -993,7 +994,7 @@ namespace VelnoZa.ViewModels
                 intSequenciaMenorDistancia = 0;
                 blnEscolaForaRota = false;
                 intIdx = -1;
-                slider.Maximum = Convert.ToUInt16(lista_aluno_escola_codigoRota.Where(P => P.LATITUDE_ENDERECO != null || P.LATITUDE_ENDERECO_TRANSPORTE != null && P.NUMERO_ROTA == 3).Count());
+                slider.Maximum = Math.Max(1d, Convert.ToUInt16(lista_aluno_escola_codigoRota.Where(P => P.LATITUDE_ENDERECO != null || P.LATITUDE_ENDERECO_TRANSPORTE != null && P.NUMERO_ROTA == 3).Count()));
                 foreach (var rotaTransportados in lista_aluno_escola_codigoRota)
                 {
                     intIdx++;

@@ -16,8 +16,8 @@ namespace VelnoZa.Tests
         }
 
         /// <summary>An administrator at the menu with a driver, a vehicle, a school on Avenida Paulista and the pupils
-        /// Ana and Bruno (shift 1) and Carla (shift 2), all made through the project's client classes.</summary>
-        void Preparar()
+        /// Ana and Bruno (shift 1) and Carla (shift 2 unless told), all made through the project's client classes.</summary>
+        void Preparar(int turnoCarla = 2)
         {
             var (usuario, senha, email) = CriarAdministrador();
             App.Token_Seguranca_Jwt = "teste";
@@ -27,7 +27,7 @@ namespace VelnoZa.Tests
             new DadosInstituicao().AddInstituicaoAsync(new InstituicaoCL { TX_DESCRICAO = "Escola Paulista", LATITUDE_ENDERECO = "-23,5614", LONGITUDE_ENDERECO = "-46,6559", ID_USUARIO_ADMINISTRADOR = adm }).Wait();
             escola = new DadosInstituicao().GetInstituicoesAsync(adm, true).Result[0].ID_INSTITUICAO;
             Alunos(1, ("Ana Souza", "-23,5534", "-46,6537"), ("Bruno Lima", "-23,5625", "-46,67"));
-            Alunos(2, ("Carla Dias", "-23,5471", "-46,6456"));
+            Alunos(turnoCarla, ("Carla Dias", "-23,5471", "-46,6456"));
             Entrar(usuario, senha);
             Fazer("answer Continuar");
         }
@@ -83,9 +83,9 @@ namespace VelnoZa.Tests
         }
 
         /// <summary>Generates the three Monday routes of region Sul from Avenida Paulista (for a new administrator, unless again).</summary>
-        void Gerar(bool novamente = false)
+        void Gerar(bool novamente = false, int turnoCarla = 2)
         {
-            if (!novamente) Preparar();
+            if (!novamente) Preparar(turnoCarla);
             Fazer("menu", "select lstMenu 6", "answer Continuar");
             if (!novamente) Fazer("answer Continuar");
             Fazer("type txtResidencia Avenida Paulista, São Paulo", "pick lstDiaSemana 0", "pick lstCondutor 0", "pick lstVeiculo 0", "pick lstRegiao 1",
@@ -102,6 +102,15 @@ namespace VelnoZa.Tests
             Assert.Contains("[0] 1 | Ana Souza | Ida/Volta\n  [1] 2 | Bruno Lima | Ida/Volta\n  [2] 3 | Escola Paulista", Tela);
             var rotas = new DadosRota().GetRotasAdministrador(adm, true).Result;
             Assert.Equal(new[] { "2.1 Segunda Sul Rota 1", "2.2 Segunda Sul Rota 2", "2.3 Segunda Sul Rota 3" }, rotas.Select(r => r.TX_ROTA).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void RotasAutomaticasComTodosNoTurno1GravamTambemARota3SemParadas()
+        {
+            Gerar(turnoCarla: 1);
+            Assert.DoesNotContain("Falha ao gerar a rota", Tela);
+            Assert.Contains("[4]* Rota 3", Fazer("tab 4"));
+            Assert.Equal(new[] { "2.1 Segunda Sul Rota 1", "2.2 Segunda Sul Rota 2", "2.3 Segunda Sul Rota 3" }, new DadosRota().GetRotasAdministrador(adm, true).Result.Select(r => r.TX_ROTA).OrderBy(n => n));
         }
 
         int Paradas(string rota) => new DadosTransportadoRota().GetTransportadoRotaIdRotaAlunosEscola(new DadosRota().GetRotarDescricaoAsync(rota, adm).Result.ID_ROTA).Result.Count;
