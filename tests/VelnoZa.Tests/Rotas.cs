@@ -100,9 +100,11 @@ namespace VelnoZa.Tests
             Assert.Contains("Ana Souza (-23.5534,-46.6537) 1, Bruno Lima (-23.5625,-46.67) 2", Fazer("tab 2"));
             Fazer("tap mapa");
             Assert.Contains("[0] 1 | Ana Souza | Ida/Volta\n  [1] 2 | Bruno Lima | Ida/Volta\n  [2] 3 | Escola Paulista", Tela);
-            var rotas = new DadosRota().GetRotasAdministrador(adm, true).Result;
-            Assert.Equal(new[] { "2.1 Segunda Sul Rota 1", "2.2 Segunda Sul Rota 2", "2.3 Segunda Sul Rota 3" }, rotas.Select(r => r.TX_ROTA).OrderBy(n => n));
+            Assert.Equal(new[] { "2.1 Segunda Sul Rota 1", "2.2 Segunda Sul Rota 2", "2.3 Segunda Sul Rota 3" }, RotasGravadas());
         }
+
+        /// <summary>The names of the administrator's routes on the server, in order.</summary>
+        IEnumerable<string> RotasGravadas() => new DadosRota().GetRotasAdministrador(adm, true).Result.Select(r => r.TX_ROTA).OrderBy(n => n);
 
         [Fact]
         public void RotasAutomaticasComTodosNoTurno1GravamTambemARota3SemParadas()
@@ -110,7 +112,7 @@ namespace VelnoZa.Tests
             Gerar(turnoCarla: 1);
             Assert.DoesNotContain("Falha ao gerar a rota", Tela);
             Assert.Contains("[4]* Rota 3", Fazer("tab 4"));
-            Assert.Equal(new[] { "2.1 Segunda Sul Rota 1", "2.2 Segunda Sul Rota 2", "2.3 Segunda Sul Rota 3" }, new DadosRota().GetRotasAdministrador(adm, true).Result.Select(r => r.TX_ROTA).OrderBy(n => n));
+            Assert.Equal(new[] { "2.1 Segunda Sul Rota 1", "2.2 Segunda Sul Rota 2", "2.3 Segunda Sul Rota 3" }, RotasGravadas());
         }
 
         int Paradas(string rota) => new DadosTransportadoRota().GetTransportadoRotaIdRotaAlunosEscola(new DadosRota().GetRotarDescricaoAsync(rota, adm).Result.ID_ROTA).Result.Count;
