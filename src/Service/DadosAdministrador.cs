@@ -20,7 +20,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://servidor.example:9644/api/Administradors?_txusuario='" + Uri.EscapeDataString(_usuario ?? string.Empty) + "'&_senha=" + _senha;
+                string url = "https://servidor.example:9644/api/Administradors?_txusuario='" + Uri.EscapeDataString(_usuario ?? string.Empty) + "'&_senha=" + _senha;
                 string response = await client.GetStringAsync(url);
                 Administrador administrador = JsonConvert.DeserializeObject<Administrador>(response);
                 return administrador;
@@ -37,7 +37,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://servidor.example:9644/api/Administradors?_int_codigo_administrador=" + _codigo_administrador;
+                string url = "https://servidor.example:9644/api/Administradors?_int_codigo_administrador=" + _codigo_administrador;
                 string response = await client.GetStringAsync(url);
                 Administrador administrador = JsonConvert.DeserializeObject<Administrador>(response);
                 return administrador;
@@ -54,7 +54,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://servidor.example:9644/api/Administradors?_CPF=" + _cpf;
+                string url = "https://servidor.example:9644/api/Administradors?_CPF=" + _cpf;
                 string response = await client.GetStringAsync(url);
                 Administrador administrador = JsonConvert.DeserializeObject<Administrador>(response);
                 return administrador;
@@ -71,7 +71,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://servidor.example:9644/api/Administradors?_email='" + Uri.EscapeDataString(_email ?? string.Empty) + "'";
+                string url = "https://servidor.example:9644/api/Administradors?_email='" + Uri.EscapeDataString(_email ?? string.Empty) + "'";
                 string response = await client.GetStringAsync(url);
                 Administrador administrador = JsonConvert.DeserializeObject<Administrador>(response);
                 return administrador;
@@ -88,7 +88,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://servidor.example:9644/api/Administradors?_nome='" + Uri.EscapeDataString(_nome ?? string.Empty) + "'";
+                string url = "https://servidor.example:9644/api/Administradors?_nome='" + Uri.EscapeDataString(_nome ?? string.Empty) + "'";
                 string response = await client.GetStringAsync(url);
                 Administrador administrador = JsonConvert.DeserializeObject<Administrador>(response);
                 return administrador;
@@ -106,7 +106,7 @@ namespace VelnoZa.Service
             {
 
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string deviceVersion = "http://servidor.example:9644/api/Administradors";
+                string deviceVersion = "https://servidor.example:9644/api/Administradors";
                 string response = await client.GetStringAsync(deviceVersion);
                 DatHoraBD datahorabd = JsonConvert.DeserializeObject<DatHoraBD>(response);
                 return datahorabd;
@@ -123,7 +123,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string deviceVersion = "http://servidor.example:9644/api/Administradors/{0}";
+                string deviceVersion = "https://servidor.example:9644/api/Administradors/{0}";
                 Uri uriDeviceType = new Uri(string.Format(deviceVersion, administrador.ID_USUARIO_ADMINISTRADOR));
                 string jsonAdministrador = JsonConvert.SerializeObject(administrador);
                 var Teste = new StringContent(jsonAdministrador, Encoding.UTF8, "application/json");
@@ -147,7 +147,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string deviceVersion = "http://servidor.example:9644/api/Administradors/{0}";
+                string deviceVersion = "https://servidor.example:9644/api/Administradors/{0}";
                 Uri uriDeviceType = new Uri(string.Format(deviceVersion, administrador.ID_USUARIO_ADMINISTRADOR));
                 string jsonAdministrador = JsonConvert.SerializeObject(administrador);
                 HttpResponseMessage response = null;

@@ -18,7 +18,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://servidor.example:9644/api/Tab_Administrador_Assinatura?id_administrador=" + _usuarioadm;
+                string url = "https://servidor.example:9644/api/Tab_Administrador_Assinatura?id_administrador=" + _usuarioadm;
                 string response = await client.GetStringAsync(url);
                 Tab_Administrador_Assinatura administrador = JsonConvert.DeserializeObject<Tab_Administrador_Assinatura>(response);
                 return administrador;
@@ -35,7 +35,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string deviceVersion = "http://servidor.example:9644/api/Tab_Administrador_Assinatura/{0}";
+                string deviceVersion = "https://servidor.example:9644/api/Tab_Administrador_Assinatura/{0}";
                 Uri uriDeviceType = new Uri(string.Format(deviceVersion, administrador.ID_USUARIO_ADMINISTRADOR));
                 string jsonAdministrador = JsonConvert.SerializeObject(administrador);
                 var Teste = new StringContent(jsonAdministrador, Encoding.UTF8, "application/json");
@@ -59,7 +59,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string deviceVersion = "http://servidor.example:9644/api/Tab_Administrador_Assinatura/{0}";
+                string deviceVersion = "https://servidor.example:9644/api/Tab_Administrador_Assinatura/{0}";
                 Uri uriDeviceType = new Uri(string.Format(deviceVersion, administrador.ID_USUARIO_ADMINISTRADOR));
                 string jsonAdministrador = JsonConvert.SerializeObject(administrador);
                 HttpResponseMessage response = null;

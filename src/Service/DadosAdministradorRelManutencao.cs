@@ -15,7 +15,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                var url = "http://servidor.transporte.example:9644/api/AdministradorRelMan?_data_emissao='" + _data_emissao + "'&_id_administrador=" + _id_administrador;
+                var url = "https://servidor.transporte.example:9644/api/AdministradorRelMan?_data_emissao='" + _data_emissao + "'&_id_administrador=" + _id_administrador;
                 var response = await client.GetStringAsync(url);
                 var administrador = JsonConvert.DeserializeObject<Administrador_Rel_Manutencao>(response);
                 return administrador;
@@ -30,7 +30,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                var uri_temp = "http://servidor.transporte.example:9644/api/AdministradorRelMan/{0}";
+                var uri_temp = "https://servidor.transporte.example:9644/api/AdministradorRelMan/{0}";
                 var uri = new Uri(string.Format(uri_temp, relatorioenviado.ID_USUARIO_ADMINISTRADOR));        
 
                 var json = JsonConvert.SerializeObject(relatorioenviado);
@@ -54,7 +54,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                var uri_temp = "http://servidor.transporte.example:9644/api/AdministradorRelMan/{0}";
+                var uri_temp = "https://servidor.transporte.example:9644/api/AdministradorRelMan/{0}";
                 var uri = new Uri(string.Format(uri_temp, relatorioenviado.ID_USUARIO_ADMINISTRADOR));
                 var response = await client.DeleteAsync(uri);
             }

@@ -21,7 +21,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization =
                  new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://transporte-api.example:9644/api/Condutor/0?id_usuario_administrador=" + intcodigo_administrador.ToString();
+                string url = "https://transporte-api.example:9644/api/Condutor/0?id_usuario_administrador=" + intcodigo_administrador.ToString();
                 var response = await client.GetStringAsync(url);
                 List<CondutorCL> condutor = JsonConvert.DeserializeObject<List<CondutorCL>>(response);
                 return condutor;
@@ -40,7 +40,7 @@ namespace VelnoZa.Service
                 new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
                 using (WebClient wc = new WebClient())
                 {
-                    var json = await wc.DownloadStringTaskAsync("http://transporte-api.example:9644/api/condutor/desc/'" + condutordescricao + "'");
+                    var json = await wc.DownloadStringTaskAsync("https://transporte-api.example:9644/api/condutor/desc/'" + condutordescricao + "'");
                     CondutorCL condutor = JsonConvert.DeserializeObject<CondutorCL>(json);
                     
                 }
@@ -61,7 +61,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization =
                 new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://transporte-api.example:9644/api/condutor/" + _id_codigo.ToString();
+                string url = "https://transporte-api.example:9644/api/condutor/" + _id_codigo.ToString();
                 var response = await client.GetStringAsync(url);
                 List<CondutorCL> condutor = JsonConvert.DeserializeObject<List<CondutorCL>>(response);
                 return condutor;
@@ -80,7 +80,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization =
                 new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://transporte-api.example:9644/api/Condutor?_codigo_condutor=" + _id_codigo.ToString();
+                string url = "https://transporte-api.example:9644/api/Condutor?_codigo_condutor=" + _id_codigo.ToString();
                 var response = await client.GetStringAsync(url);
                 CondutorCL condutor = JsonConvert.DeserializeObject<CondutorCL>(response);
                 return condutor;
@@ -99,7 +99,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization =
                 new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://transporte-api.example:9644/api/Condutor?desc='" + email + "'";
+                string url = "https://transporte-api.example:9644/api/Condutor?desc='" + email + "'";
                 var response = await client.GetStringAsync(url);
                 CondutorCL condutor = JsonConvert.DeserializeObject<CondutorCL>(response);
                 return condutor;
@@ -118,7 +118,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization =
                 new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://transporte-api.example:9644/api/Condutor?desc='" + email + "'&_lista=true";
+                string url = "https://transporte-api.example:9644/api/Condutor?desc='" + email + "'&_lista=true";
                 var response = await client.GetStringAsync(url);
                 List<CondutorCL> condutor = JsonConvert.DeserializeObject<List<CondutorCL>>(response);
                 return condutor;
@@ -137,7 +137,7 @@ namespace VelnoZa.Service
                 client.DefaultRequestHeaders.Authorization =
                 new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transporte-api.example:9644/api/condutor/{0}";
+                string url = "https://transporte-api.example:9644/api/condutor/{0}";
 
                 Uri uri = new Uri(string.Format(url, condutor.ID_CONDUTOR));
 
@@ -167,7 +167,7 @@ namespace VelnoZa.Service
                 client.DefaultRequestHeaders.Authorization =
                 new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transporte-api.example:9644/api/condutor/{0}";
+                string url = "https://transporte-api.example:9644/api/condutor/{0}";
 
                 Uri uri = new Uri(string.Format(url, condutor.ID_CONDUTOR));
 
@@ -199,7 +199,7 @@ namespace VelnoZa.Service
                 client.DefaultRequestHeaders.Authorization =
                 new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transporte-api.example:9644/api/condutor/{0}";
+                string url = "https://transporte-api.example:9644/api/condutor/{0}";
 
                 Uri uri = new Uri(string.Format(url, condutor.ID_CONDUTOR));
 

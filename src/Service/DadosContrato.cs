@@ -20,7 +20,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://app-servidor.example:9644/api/Contrato?_id_aluno=" + id_aluno.ToString() + "&id_responsavel=" + id_responsavel.ToString();
+                string url = "https://app-servidor.example:9644/api/Contrato?_id_aluno=" + id_aluno.ToString() + "&id_responsavel=" + id_responsavel.ToString();
                 string response = await client.GetStringAsync(url);
                 Models.Contrato contrato = JsonConvert.DeserializeObject<Models.Contrato>(response);
                 return contrato;
@@ -37,7 +37,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://app-servidor.example:9644/api/Contrato?_id_contrato=" + id_contrato.ToString();
+                string url = "https://app-servidor.example:9644/api/Contrato?_id_contrato=" + id_contrato.ToString();
                 string response = await client.GetStringAsync(url);
                 Models.Contrato contrato = JsonConvert.DeserializeObject<Models.Contrato>(response);
                 return contrato;
@@ -54,7 +54,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://app-servidor.example:9644/api/Contrato?_data_inicio='" + _data_inicio + "'&_data_fim='" + _data_fim + "'&id_administrador=" + id_administrador.ToString();
+                string url = "https://app-servidor.example:9644/api/Contrato?_data_inicio='" + _data_inicio + "'&_data_fim='" + _data_fim + "'&id_administrador=" + id_administrador.ToString();
                 string response = await client.GetStringAsync(url);
                 List<Models.Contrato_Contar> contrato_contar = JsonConvert.DeserializeObject<List<Models.Contrato_Contar>>(response);
                 return contrato_contar;
@@ -71,7 +71,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://app-servidor.example:9644/api/Contrato?_id_aluno=" + _int_cod_aluno.ToString();
+                string url = "https://app-servidor.example:9644/api/Contrato?_id_aluno=" + _int_cod_aluno.ToString();
                 string response = await client.GetStringAsync(url);
                 List<Models.Contrato> contrato_aluno = JsonConvert.DeserializeObject<List<Models.Contrato>>(response);
                 return contrato_aluno;
@@ -88,7 +88,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://app-servidor.example:9644/api/Contrato/{0}";
+                string url = "https://app-servidor.example:9644/api/Contrato/{0}";
                 var uri = new Uri(string.Format(url, contrato.ID_CONTRATO));
 
                 var json = JsonConvert.SerializeObject(contrato);
@@ -112,7 +112,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://app-servidor.example:9644/api/Contrato/{0}";
+                string url = "https://app-servidor.example:9644/api/Contrato/{0}";
                 var uri = new Uri(string.Format(url, contrato.ID_CONTRATO));
 
                 var json = JsonConvert.SerializeObject(contrato);
@@ -136,7 +136,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://app-servidor.example:9644/api/contrato/data_ultima_cobranca?id=" + contrato.ID_CONTRATO.ToString();
+                string url = "https://app-servidor.example:9644/api/contrato/data_ultima_cobranca?id=" + contrato.ID_CONTRATO.ToString();
                 var uri = new Uri(string.Format(url, contrato.ID_CONTRATO));
 
                 var json = JsonConvert.SerializeObject(contrato);
@@ -160,7 +160,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://app-servidor.example:9644/api/contrato/{0}";
+                string url = "https://app-servidor.example:9644/api/contrato/{0}";
                 var uri = new Uri(string.Format(url, contrato.ID_CONTRATO));
 
                 await client.DeleteAsync(uri);

@@ -19,7 +19,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://app-servidor.example:9644/api/Contrato_Foto?id_contrato=" + id_contrato.ToString();
+                string url = "https://app-servidor.example:9644/api/Contrato_Foto?id_contrato=" + id_contrato.ToString();
 
                 string response = await client.GetStringAsync(url);
                 Models.ContratoFoto contratofoto = JsonConvert.DeserializeObject<Models.ContratoFoto>(response);
@@ -37,7 +37,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://app-servidor.example:9644/api/Contrato_Foto/{0}";
+                string url = "https://app-servidor.example:9644/api/Contrato_Foto/{0}";
                 var uri = new Uri(string.Format(url, contratofoto.ID_CONTRATO));
 
                 var json = JsonConvert.SerializeObject(contratofoto);
@@ -61,7 +61,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://app-servidor.example:9644/api/Contrato_Foto/{0}";
+                string url = "https://app-servidor.example:9644/api/Contrato_Foto/{0}";
                 var uri = new Uri(string.Format(url, contratofoto.ID_CONTRATO));
 
                 var json = JsonConvert.SerializeObject(contratofoto);

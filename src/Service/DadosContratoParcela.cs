@@ -21,7 +21,7 @@ namespace VelnoZa.Service
 
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = "http://api-server.example:9644/api/Contrato_Parcela?id_contrato_parcela=" + id_contrato.ToString();
+                var uri = "https://api-server.example:9644/api/Contrato_Parcela?id_contrato_parcela=" + id_contrato.ToString();
                 var response = await client.GetStringAsync(uri);
 
                 List<Contrato_Parcela> contratoparcelas = JsonConvert.DeserializeObject<List<Contrato_Parcela>>(response);
@@ -42,7 +42,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = "http://api-server.example:9644/api/Contrato_Parcela/{0}";
+                var uri = "https://api-server.example:9644/api/Contrato_Parcela/{0}";
 
                 var uriResponseMessage = new Uri(string.Format(uri, contrato_parcela[0].ID_CONTRATO_PARCELA));
                 var json = JsonConvert.SerializeObject(contrato_parcela);
@@ -69,7 +69,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = "http://api-server.example:9644/api/Contrato_parcela/{0}";
+                var uri = "https://api-server.example:9644/api/Contrato_parcela/{0}";
                 var uriResponseMessage = new Uri(string.Format(uri, contrato_parcela.ID_CONTRATO_PARCELA));
                 var json = JsonConvert.SerializeObject(contrato_parcela);
                 var content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
@@ -94,7 +94,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = "http://api-server.example:9644/api/Contrato_Parcela/{0}";
+                var uri = "https://api-server.example:9644/api/Contrato_Parcela/{0}";
                 var uriResponseMessage = new Uri(string.Format(uri, contrato_parcela.ID_CONTRATO));
 
 
@@ -116,7 +116,7 @@ namespace VelnoZa.Service
 
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = "http://api-server.example:9644/api/Contrato_Parcela?_id_administrador=" + _id_administrador.ToString() + "&_data_inicial='" + _data_inicial + "'";
+                var uri = "https://api-server.example:9644/api/Contrato_Parcela?_id_administrador=" + _id_administrador.ToString() + "&_data_inicial='" + _data_inicial + "'";
                 var response = await client.GetStringAsync(uri);
 
                 List<Contrato_Parcela_Atraso> contratoparcelas_atraso = JsonConvert.DeserializeObject<List<Contrato_Parcela_Atraso>>(response);
@@ -139,7 +139,7 @@ namespace VelnoZa.Service
 
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = "http://api-server.example:9644/api/Contrato_Parcela?_id_administrador=" + _id_administrador.ToString();
+                var uri = "https://api-server.example:9644/api/Contrato_Parcela?_id_administrador=" + _id_administrador.ToString();
                 var response = await client.GetStringAsync(uri);
 
                 List<Contrato_Parcela_Atraso> contratoparcelas_atraso = JsonConvert.DeserializeObject<List<Contrato_Parcela_Atraso>>(response);
@@ -162,7 +162,7 @@ namespace VelnoZa.Service
 
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = "http://api-server.example:9644/api/Contrato_Parcela?_id_administrador=" 
+                var uri = "https://api-server.example:9644/api/Contrato_Parcela?_id_administrador=" 
                            + _id_administrador.ToString() + "&_data_inicio='" + data_inicio + "'&_data_fim='" + data_fim + "'" ;
                 var response = await client.GetStringAsync(uri);
 
@@ -186,7 +186,7 @@ namespace VelnoZa.Service
 
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = "http://api-server.example:9644/api/Contrato_Parcela?_id_administrador="
+                var uri = "https://api-server.example:9644/api/Contrato_Parcela?_id_administrador="
                            + _id_administrador.ToString() + "&_data_inicio='" + data_inicio + "'&_data_fim='" + data_fim + "'" + "&bln_vencer=true";
                 var response = await client.GetStringAsync(uri);
 

@@ -20,7 +20,7 @@ namespace VelnoZa.Service
 
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = "http://api-server.example:9644/api/Instituicao/" + _id_administrador.ToString() +
+                var uri = "https://api-server.example:9644/api/Instituicao/" + _id_administrador.ToString() +
                                           "?blnTodos=" + blnTodos.ToString();
                 var response = await client.GetStringAsync(uri);
 
@@ -42,7 +42,7 @@ namespace VelnoZa.Service
 
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = "http://api-server.example:9644/api/instituicao/" + intinstituicao.ToString();
+                var uri = "https://api-server.example:9644/api/instituicao/" + intinstituicao.ToString();
                 var response = await client.GetStringAsync(uri);
 
                 InstituicaoCL instituicaporcodigo = JsonConvert.DeserializeObject<InstituicaoCL>(response);
@@ -63,7 +63,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = "http://api-server.example:9644/api/instituicao/{0}";
+                var uri = "https://api-server.example:9644/api/instituicao/{0}";
                 var uriResponseMessage = new Uri(string.Format(uri, instituicao.ID_INSTITUICAO));
                 var json = JsonConvert.SerializeObject(instituicao);
                 var content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
@@ -88,7 +88,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = "http://api-server.example:9644/api/instituicao/{0}";
+                var uri = "https://api-server.example:9644/api/instituicao/{0}";
                 var uriResponseMessage = new Uri(string.Format(uri, instituicao.ID_INSTITUICAO));
                 var json = JsonConvert.SerializeObject(instituicao);
                 var content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
@@ -113,7 +113,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = "http://api-server.example:9644/api/instituicao/{0}";
+                var uri = "https://api-server.example:9644/api/instituicao/{0}";
                 var uriResponseMessage = new Uri(string.Format(uri, instituicao.ID_INSTITUICAO));
 
 

@@ -21,7 +21,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transport-api.example:9644/api/Lancamento/" + id.ToString() + "?id_usuario_administrador=" + id_usuario_administrador.ToString() + "&id_veiculo=" + codigo_veiculo.ToString();
+                string url = "https://transport-api.example:9644/api/Lancamento/" + id.ToString() + "?id_usuario_administrador=" + id_usuario_administrador.ToString() + "&id_veiculo=" + codigo_veiculo.ToString();
 
                 string response = await client.GetStringAsync(url);
                 Lancamento lancamento = JsonConvert.DeserializeObject<Lancamento>(response);
@@ -42,7 +42,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transport-api.example:9644/api/Lancamento?id_rubrica=" + id_rubrica.ToString();
+                string url = "https://transport-api.example:9644/api/Lancamento?id_rubrica=" + id_rubrica.ToString();
 
                 string response = await client.GetStringAsync(url);
                 Lancamento lancamento = JsonConvert.DeserializeObject<Lancamento>(response);
@@ -63,7 +63,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transport-api.example:9644/api/Lancamento?id_usuario_administrador=" + id_usuario_administrador.ToString() + "&_id_veiculo=" + codigo_veiculo.ToString();
+                string url = "https://transport-api.example:9644/api/Lancamento?id_usuario_administrador=" + id_usuario_administrador.ToString() + "&_id_veiculo=" + codigo_veiculo.ToString();
 
                 string response = await client.GetStringAsync(url);
                 List<Lancamento> lancamento = JsonConvert.DeserializeObject<List<Lancamento>>(response);
@@ -84,7 +84,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transport-api.example:9644/api/Lancamento?id_usuario_administrador=" + id_usuario_administrador.ToString() + "&data_inicio=" + data_inicio + "&data_fim=" + data_fim + "&id_veiculo=" + codigo_veiculo.ToString();
+                string url = "https://transport-api.example:9644/api/Lancamento?id_usuario_administrador=" + id_usuario_administrador.ToString() + "&data_inicio=" + data_inicio + "&data_fim=" + data_fim + "&id_veiculo=" + codigo_veiculo.ToString();
 
                 string response = await client.GetStringAsync(url);
                 List<Lancamento> lancamento = JsonConvert.DeserializeObject<List<Lancamento>>(response);
@@ -106,7 +106,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transport-api.example:9644/api/Lancamento?id_usuario_administrador=" + id_usuario_administrador.ToString() + "&data_inicio=" + data_inicio + "&data_fim=" + data_fim + "&id_veiculo=" + codigo_veiculo.ToString();
+                string url = "https://transport-api.example:9644/api/Lancamento?id_usuario_administrador=" + id_usuario_administrador.ToString() + "&data_inicio=" + data_inicio + "&data_fim=" + data_fim + "&id_veiculo=" + codigo_veiculo.ToString();
 
                 string response = await client.GetStringAsync(url);
                 List<Lancamento_Credito_Debito> lancamento = JsonConvert.DeserializeObject<List<Lancamento_Credito_Debito>>(response);
@@ -127,7 +127,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transport-api.example:9644/api/Lancamento?id_usuario_administrador=" + id_usuario_administrador.ToString() + "&_int_tipo_processo=" + _int_tipo_processo.ToString() + "&data_inicio=" + data_inicio + "&data_fim=" + data_fim + "&_id_veiculo=" + codigo_veiculo.ToString();
+                string url = "https://transport-api.example:9644/api/Lancamento?id_usuario_administrador=" + id_usuario_administrador.ToString() + "&_int_tipo_processo=" + _int_tipo_processo.ToString() + "&data_inicio=" + data_inicio + "&data_fim=" + data_fim + "&_id_veiculo=" + codigo_veiculo.ToString();
 
                 string response = await client.GetStringAsync(url);
                 List<Lancamento> lancamento = JsonConvert.DeserializeObject<List<Lancamento>>(response);
@@ -151,7 +151,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transport-api.example:9644/api/Lancamento?id_usuario_administrador=" + id_usuario_administrador.ToString() + "&bln_apuracao=" + bln_apuracao.ToString() + "&id_veiculo=" + codigo_veiculo.ToString();
+                string url = "https://transport-api.example:9644/api/Lancamento?id_usuario_administrador=" + id_usuario_administrador.ToString() + "&bln_apuracao=" + bln_apuracao.ToString() + "&id_veiculo=" + codigo_veiculo.ToString();
 
                 string response = await client.GetStringAsync(url);
                 List<Lancamento_Envio_Push> lancamento = JsonConvert.DeserializeObject<List<Lancamento_Envio_Push>>(response);
@@ -172,7 +172,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string uri = "http://transport-api.example:9644/api/Lancamento/";
+                string uri = "https://transport-api.example:9644/api/Lancamento/";
 
                 var urlRequest = new Uri(string.Format(uri, lancamento.ID_LANCAMENTO));
 
@@ -202,7 +202,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string uri = "http://transport-api.example:9644/api/Lancamento/{0}";
+                string uri = "https://transport-api.example:9644/api/Lancamento/{0}";
 
                 var urlRequest = new Uri(string.Format(uri, lancamento.ID_LANCAMENTO));
 
@@ -232,7 +232,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string uri = "http://transport-api.example:9644/api/Lancamento/{0}";
+                string uri = "https://transport-api.example:9644/api/Lancamento/{0}";
                 var urlRequest = new Uri(string.Format(uri, lancamento.ID_LANCAMENTO));
 
                 await client.DeleteAsync(urlRequest);

@@ -18,7 +18,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transport-api.example:9644/api/MotoristaAcesso?_txusuario='" + _usuario + "'&_senha=" + _senha.ToString();
+                string url = "https://transport-api.example:9644/api/MotoristaAcesso?_txusuario='" + _usuario + "'&_senha=" + _senha.ToString();
 
                 string response = await client.GetStringAsync(url);
                 MotoristaAcesso motoristaacesso = JsonConvert.DeserializeObject<MotoristaAcesso>(response);
@@ -40,7 +40,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transport-api.example:9644/api/MotoristaAcesso?_txusuario='" + _usuario + "'";
+                string url = "https://transport-api.example:9644/api/MotoristaAcesso?_txusuario='" + _usuario + "'";
 
                 string response = await client.GetStringAsync(url);
                 MotoristaAcesso motoristaacesso = JsonConvert.DeserializeObject<MotoristaAcesso>(response);
@@ -62,7 +62,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transport-api.example:9644//api/MotoristaAcesso?_idcondutor=" + _condutor.ToString();
+                string url = "https://transport-api.example:9644//api/MotoristaAcesso?_idcondutor=" + _condutor.ToString();
 
                 string response = await client.GetStringAsync(url);
                 MotoristaAcesso motoristaacesso = JsonConvert.DeserializeObject<MotoristaAcesso>(response);
@@ -85,7 +85,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string uri = "http://transport-api.example:9644/api/motoristaacesso/{0}";
+                string uri = "https://transport-api.example:9644/api/motoristaacesso/{0}";
 
                 var urlRequest = new Uri(string.Format(uri, motoristaacesso.ID_MOTORISTA_ACESSO));
 
@@ -116,7 +116,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string uri = "http://transport-api.example:9644/api/motoristaacesso/{0}";
+                string uri = "https://transport-api.example:9644/api/motoristaacesso/{0}";
 
                 var urlRequest = new Uri(string.Format(uri, motoristaacesso.ID_MOTORISTA_ACESSO));
 

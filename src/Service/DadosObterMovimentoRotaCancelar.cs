@@ -20,7 +20,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transport-api.example:9644/api/MovimentoRotaCancelar?idRotaAbertura=" + _id_rota_abertura.ToString();
+                string url = "https://transport-api.example:9644/api/MovimentoRotaCancelar?idRotaAbertura=" + _id_rota_abertura.ToString();
 
                 string response = await client.GetStringAsync(url);
                 List<MovimentoRotaCancelar> movimentocancelar = JsonConvert.DeserializeObject<List<MovimentoRotaCancelar>>(response);

@@ -27,7 +27,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var url = "http://api.transporte.example:9644/api/Pagamento_Controle?_id_codigo_administrador=" + intcodigo_administrador.ToString();
+                var url = "https://api.transporte.example:9644/api/Pagamento_Controle?_id_codigo_administrador=" + intcodigo_administrador.ToString();
                 var response = await client.GetStringAsync(url);
                 var pagamentocontrole = JsonConvert.DeserializeObject<List<Pagamento_Controle>>(response);
 
@@ -46,7 +46,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var url = "http://api.transporte.example:9644/api/Pagamento_Controle/{0}";
+                var url = "https://api.transporte.example:9644/api/Pagamento_Controle/{0}";
                 var uri = new Uri(string.Format(url, pagamentocontrole.ID_NUMERO_CONTROLE_DEPOSITO));
                 var json = Newtonsoft.Json.JsonConvert.SerializeObject(pagamentocontrole);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
@@ -71,7 +71,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var url = "http://api.transporte.example:9644/api/Pagamento_Controle/{0}";
+                var url = "https://api.transporte.example:9644/api/Pagamento_Controle/{0}";
                 var uri = new Uri(string.Format(url, pagamentocontrole.ID_NUMERO_CONTROLE_DEPOSITO));
                 var json = Newtonsoft.Json.JsonConvert.SerializeObject(pagamentocontrole);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");

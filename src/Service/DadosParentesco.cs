@@ -20,7 +20,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var url = "http://api.transporte.example:9644/api/parentesco/";
+                var url = "https://api.transporte.example:9644/api/parentesco/";
                 var response = await client.GetStringAsync(url);
                 var parentesco = JsonConvert.DeserializeObject<List<ParentescoCL>>(response);
 
@@ -38,7 +38,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var url = "http://api.transporte.example:9644/api/parentesco/{0}";
+                var url = "https://api.transporte.example:9644/api/parentesco/{0}";
                 var uri = new Uri(string.Format(url, parentesco.ID_PARENTESCO));
                 var json = Newtonsoft.Json.JsonConvert.SerializeObject(parentesco);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
@@ -64,7 +64,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var url = "http://api.transporte.example:9644/api/parentesco/{0}";
+                var url = "https://api.transporte.example:9644/api/parentesco/{0}";
                 var uri = new Uri(string.Format(url, parentesco.ID_PARENTESCO));
                 var json = Newtonsoft.Json.JsonConvert.SerializeObject(parentesco);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
@@ -89,7 +89,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var url = "http://api.transporte.example:9644/api/parentesco/{0}";
+                var url = "https://api.transporte.example:9644/api/parentesco/{0}";
                 var uri = new Uri(string.Format(url, parentesco.ID_PARENTESCO));
                 await client.DeleteAsync(uri);
             }

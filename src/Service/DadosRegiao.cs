@@ -19,7 +19,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var url = "http://api.transporte.example:9644/api/Regiao";
+                var url = "https://api.transporte.example:9644/api/Regiao";
                 var response = await client.GetStringAsync(url);
                 var regiao = JsonConvert.DeserializeObject<List<Regiao>>(response);
 

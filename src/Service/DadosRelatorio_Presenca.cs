@@ -20,7 +20,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var url = "http://api.transporte.example:9644/api/RelatorioPresenca?_data_inicial='" + Uri.EscapeDataString(_data_inicial ?? string.Empty) + "'&_data_final='" + Uri.EscapeDataString(_data_final ?? string.Empty) + "'&_id_escola=" + _id_escola.ToString() + "&_id_administrador=" + _id_administrador.ToString();
+                var url = "https://api.transporte.example:9644/api/RelatorioPresenca?_data_inicial='" + Uri.EscapeDataString(_data_inicial ?? string.Empty) + "'&_data_final='" + Uri.EscapeDataString(_data_final ?? string.Empty) + "'&_id_escola=" + _id_escola.ToString() + "&_id_administrador=" + _id_administrador.ToString();
                 var response = await client.GetStringAsync(url);
                 var relatorio = JsonConvert.DeserializeObject<List<WebApiAplication.Models.RelatorioPresenca>>(response);
 

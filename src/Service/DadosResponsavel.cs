@@ -22,7 +22,7 @@ namespace VelnoZa.Service
                 client.DefaultRequestHeaders.Authorization =
                  new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transit-api.example:9644/api/Responsavel/0?id_usuario_administrador=" + intcodigo_administrador.ToString();
+                string url = "https://transit-api.example:9644/api/Responsavel/0?id_usuario_administrador=" + intcodigo_administrador.ToString();
 
                 var response = await client.GetStringAsync(url);
                
@@ -46,7 +46,7 @@ namespace VelnoZa.Service
                      new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt).ToString();
 
 
-                    var json = wc.DownloadString("http://transit-api.example:9644/api/responsavel/desc/'" + Uri.EscapeDataString(responsavel1.TX_RESPONSAVEL ?? "") + "'");
+                    var json = wc.DownloadString("https://transit-api.example:9644/api/responsavel/desc/'" + Uri.EscapeDataString(responsavel1.TX_RESPONSAVEL ?? "") + "'");
                     var RESPONSAVEL = JsonConvert.DeserializeObject<ResponsavelCL>(json).ToString();
                 }
                 return null;
@@ -69,7 +69,7 @@ namespace VelnoZa.Service
                 client.DefaultRequestHeaders.Authorization =
                  new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transit-api.example:9644/api/Responsavel/" + _idResponsavel.ToString() + "?id_usuario_administrador=" + _codigoadministrador.ToString();
+                string url = "https://transit-api.example:9644/api/Responsavel/" + _idResponsavel.ToString() + "?id_usuario_administrador=" + _codigoadministrador.ToString();
 
                 var response = await client.GetStringAsync(url);
 
@@ -91,7 +91,7 @@ namespace VelnoZa.Service
                 client.DefaultRequestHeaders.Authorization =
                  new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transit-api.example:9644/api/Responsavel?email='" + Uri.EscapeDataString(_email ?? "") + "'";
+                string url = "https://transit-api.example:9644/api/Responsavel?email='" + Uri.EscapeDataString(_email ?? "") + "'";
 
                 var response = await client.GetStringAsync(url);
 
@@ -111,7 +111,7 @@ namespace VelnoZa.Service
                 client.DefaultRequestHeaders.Authorization =
                  new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transit-api.example:9644/api/Responsavel?_cpf=" + _cpf.ToString();
+                string url = "https://transit-api.example:9644/api/Responsavel?_cpf=" + _cpf.ToString();
 
                 var response = await client.GetStringAsync(url);
 
@@ -131,7 +131,7 @@ namespace VelnoZa.Service
                 client.DefaultRequestHeaders.Authorization =
                  new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transit-api.example:9644/api/Responsavel?_id_responsavel=" + _id_codigo_responsavel.ToString();
+                string url = "https://transit-api.example:9644/api/Responsavel?_id_responsavel=" + _id_codigo_responsavel.ToString();
 
                 var response = await client.GetStringAsync(url);
 
@@ -152,7 +152,7 @@ namespace VelnoZa.Service
                new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
                 //Add guardian with API / Adiciona o responsável com API
-                string url = "http://transit-api.example:9644/api/responsavel/{0}";
+                string url = "https://transit-api.example:9644/api/responsavel/{0}";
 
                 var uri = new Uri(string.Format(url,responsavel.ID_RESPONSAVEL));
                 var json = JsonConvert.SerializeObject(responsavel);
@@ -182,7 +182,7 @@ namespace VelnoZa.Service
              new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
                 //Update guardian with API / Atualiza o responsável com API
-                string url = "http://transit-api.example:9644/api/responsavel/{0}";
+                string url = "https://transit-api.example:9644/api/responsavel/{0}";
 
                 var uri = new Uri(string.Format(url, responsavel.ID_RESPONSAVEL));
                 var json = JsonConvert.SerializeObject(responsavel);
@@ -212,7 +212,7 @@ namespace VelnoZa.Service
              new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
                 //Delete guardian with the API / Deleta o responsável com API
-                string url = "http://transit-api.example:9644/api/responsavel/"+responsavel.ID_RESPONSAVEL.ToString();
+                string url = "https://transit-api.example:9644/api/responsavel/"+responsavel.ID_RESPONSAVEL.ToString();
 
                   await client.DeleteAsync(url);
 

@@ -20,7 +20,7 @@ namespace VelnoZa.Service
                 client.DefaultRequestHeaders.Authorization = 
                     new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transit-api.example:9644/api/ResponsavelNomeTransportadoNome?idadm=" + idresponsavel.ToString();
+                string url = "https://transit-api.example:9644/api/ResponsavelNomeTransportadoNome?idadm=" + idresponsavel.ToString();
                 var response = await client.GetStringAsync(url);
                     var transportadosResponsavel = JsonConvert.DeserializeObject<List<ResponsavelNomeTransportadoNome>>(response);
 
@@ -42,7 +42,7 @@ namespace VelnoZa.Service
                 client.DefaultRequestHeaders.Authorization =
                     new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transit-api.example:9644/api/ResponsavelNomeTransportadoNome/" + idadmministrador.ToString();
+                string url = "https://transit-api.example:9644/api/ResponsavelNomeTransportadoNome/" + idadmministrador.ToString();
                 var response = await client.GetStringAsync(url);
                 var transportadosResponsavel = JsonConvert.DeserializeObject<List<ResponsavelNomeTransportadoNome>>(response);
 

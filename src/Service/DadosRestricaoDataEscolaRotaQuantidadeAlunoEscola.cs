@@ -18,7 +18,7 @@ namespace VelnoZa.Service
                 client.DefaultRequestHeaders.Authorization =
                  new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transit-api.example:9644/api/RestricaoDataEscolaRotaQuantidadeAlunoEscolas?_data_abertura=" +
+                string url = "https://transit-api.example:9644/api/RestricaoDataEscolaRotaQuantidadeAlunoEscolas?_data_abertura=" +
                     "'" + _data_abertura + "'" +"&_id_instituicao=" + _id_instituicao.ToString() + "&_id_rota_abertura=" + _id_rota_abertura.ToString()
                     + "&_id_rota=" + _id_rota.ToString();
 

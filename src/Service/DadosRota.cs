@@ -20,7 +20,7 @@ namespace VelnoZa.Service
                 client.DefaultRequestHeaders.Authorization =
                     new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transit-api.example:9644/api/rota/";
+                string url = "https://transit-api.example:9644/api/rota/";
                     var response = await client.GetStringAsync(url);
                     var rota = JsonConvert.DeserializeObject<List<RotaCL>>(response);
                     return rota;
@@ -39,7 +39,7 @@ namespace VelnoZa.Service
                 client.DefaultRequestHeaders.Authorization =
                 new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transit-api.example:9644/api/rota/"+_id_codigo.ToString();
+                string url = "https://transit-api.example:9644/api/rota/"+_id_codigo.ToString();
                 var response = await client.GetStringAsync(url);
                 var rotacl = JsonConvert.DeserializeObject<RotaCL>(response);
                 return rotacl;
@@ -57,7 +57,7 @@ namespace VelnoZa.Service
                 client.DefaultRequestHeaders.Authorization =
                   new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transit-api.example:9644/api/Rota?desc='" + Uri.EscapeDataString(rotadescricao ?? "") + "'";
+                string url = "https://transit-api.example:9644/api/Rota?desc='" + Uri.EscapeDataString(rotadescricao ?? "") + "'";
                 url = url + "&idusuarioadministrador=" + id_adm.ToString();
                 var response = await client.GetStringAsync(url);
                 var rotacl = JsonConvert.DeserializeObject<RotaCL>(response);
@@ -84,7 +84,7 @@ namespace VelnoZa.Service
                 
                 //Obtains information about the Driver / Obtiene información del conductor
 
-                string url = "http://transit-api.example:9644/api/Rota?condutor= " + idcondutor.ToString();
+                string url = "https://transit-api.example:9644/api/Rota?condutor= " + idcondutor.ToString();
                 var response = await client.GetStringAsync(url);
                 var rota = JsonConvert.DeserializeObject<List<RotaCL>>(response);
 
@@ -105,7 +105,7 @@ namespace VelnoZa.Service
                 client.DefaultRequestHeaders.Authorization =
                     new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transit-api.example:9644/api/Rota?idusuarioadministrador=" + idusuarioadministrador.ToString() + "&blnadministrador=" + blnadministrador.ToString();
+                string url = "https://transit-api.example:9644/api/Rota?idusuarioadministrador=" + idusuarioadministrador.ToString() + "&blnadministrador=" + blnadministrador.ToString();
                   
                 var response = await client.GetStringAsync(url);
                     var rota = JsonConvert.DeserializeObject<List<RotaCL>>(response);
@@ -126,7 +126,7 @@ namespace VelnoZa.Service
                new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
                 //Add Route with API / Agregar Ruta con API
-                string url = "http://transit-api.example:9644/api/rota/{0}";
+                string url = "https://transit-api.example:9644/api/rota/{0}";
 
                 var uri = new Uri(string.Format(url, rota.ID_ROTA));
                 var json = JsonConvert.SerializeObject(rota);
@@ -157,7 +157,7 @@ namespace VelnoZa.Service
                 new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
                 //Update Route with API / Actualizar Ruta con API
-                string url = "http://transit-api.example:9644/api/rota/{0}";
+                string url = "https://transit-api.example:9644/api/rota/{0}";
 
                 var uri = new Uri(string.Format(url, rota.ID_ROTA));
                 var json = JsonConvert.SerializeObject(rota);
@@ -187,7 +187,7 @@ namespace VelnoZa.Service
                     new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
                 //Delete Route with API / Eliminar Ruta con API
-                string url = "http://transit-api.example:9644/api/rota/{0}";
+                string url = "https://transit-api.example:9644/api/rota/{0}";
 
                 var uri = new Uri(string.Format(url, rota.ID_ROTA));
 

@@ -22,7 +22,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transit-server.example:9644/api/rota_abertura/";
+                string url = "https://transit-server.example:9644/api/rota_abertura/";
 
                 var response = await client.GetStringAsync(url);
 
@@ -43,7 +43,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transit-server.example:9644/api/rota_abertura/" + idAbertura.ToString();
+                string url = "https://transit-server.example:9644/api/rota_abertura/" + idAbertura.ToString();
 
                 var response = await client.GetStringAsync(url);
 
@@ -64,7 +64,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transit-server.example:9644/api/rota_abertura/data/'" + _data + "'";
+                string url = "https://transit-server.example:9644/api/rota_abertura/data/'" + _data + "'";
 
                 var response = await client.GetStringAsync(url);
 
@@ -85,7 +85,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transit-server.example:9644/api/rota_abertura/id_usuario_administrador/" + _id_administrador.ToString() + "/data/'" + _data + "'?idAdministrador=" + _id_administrador.ToString() + "&DataAbertura='" + _data + "'";
+                string url = "https://transit-server.example:9644/api/rota_abertura/id_usuario_administrador/" + _id_administrador.ToString() + "/data/'" + _data + "'?idAdministrador=" + _id_administrador.ToString() + "&DataAbertura='" + _data + "'";
 
                 var response = await client.GetStringAsync(url);
 
@@ -106,7 +106,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transit-server.example:9644/api/rota_abertura/data/'" + _data + "'/rota/" + _intRota.ToString();
+                string url = "https://transit-server.example:9644/api/rota_abertura/data/'" + _data + "'/rota/" + _intRota.ToString();
 
                 var response = await client.GetStringAsync(url);
 
@@ -127,7 +127,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transit-server.example:9644/api/ContaNumeroRegistros/data/'" + _data + "'/rota/" + _intRota.ToString();
+                string url = "https://transit-server.example:9644/api/ContaNumeroRegistros/data/'" + _data + "'/rota/" + _intRota.ToString();
 
                 var response = await client.GetStringAsync(url);
 
@@ -148,7 +148,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string _url = "http://transit-server.example:9644/api/rota_abertura/{0}";
+                string _url = "https://transit-server.example:9644/api/rota_abertura/{0}";
 
                 var uri = new Uri(string.Format(_url, rota_abertura.ID_ROTA_ABERTURA));
 
@@ -178,7 +178,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string _url = "http://transit-server.example:9644/api/rota_abertura/{0}";
+                string _url = "https://transit-server.example:9644/api/rota_abertura/{0}";
 
                 var uri = new Uri(string.Format(_url, rota_abertura.ID_ROTA_ABERTURA));
 
@@ -207,7 +207,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string _url = "http://transit-server.example:9644/api/rota_abertura/{0}";
+                string _url = "https://transit-server.example:9644/api/rota_abertura/{0}";
 
                 var uri = new Uri(string.Format(_url, rota_abertura.ID_ROTA_ABERTURA));
 

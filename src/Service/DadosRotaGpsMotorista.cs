@@ -19,7 +19,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                string url = "http://transit-server.example:9644/api/RotaGpsMotoristas?_id=" + _id_rota.ToString() + "&_seq_inicial=" + _seq_inicial.ToString() + "&_seq_final=" + _seq_final.ToString();
+                string url = "https://transit-server.example:9644/api/RotaGpsMotoristas?_id=" + _id_rota.ToString() + "&_seq_inicial=" + _seq_inicial.ToString() + "&_seq_final=" + _seq_final.ToString();
                 url = url + "&_cod_inicial=" + _cod_inicial.ToString() + "&_cod_final=" + _cod_final.ToString();
                 var response = await client.GetStringAsync(url);
 
@@ -38,7 +38,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                string _url = "http://transit-server.example:9644/api/RotaGpsMotoristas/{0}";
+                string _url = "https://transit-server.example:9644/api/RotaGpsMotoristas/{0}";
 
                 var uri = new Uri(string.Format(_url, rotagpsmotorista.ID_ROTA_GPS_MOTORISTA));
 
@@ -66,7 +66,7 @@ namespace VelnoZa.Service
             try
             {
 
-                string url = "http://transit-server.example:9644/api/RotaGpsMotoristas";
+                string url = "https://transit-server.example:9644/api/RotaGpsMotoristas";
                 url = url + "?_rota=" + _rota.ToString(); 
                 url = url + "&_seq_inicial=" + _seq_inicial.ToString();
                 url = url + "&_seq_final=" + _seq_final.ToString();

@@ -16,7 +16,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                string url = $"http://transporte-api.example:9644/api/RotaMonitor/" + _intRota.ToString();
+                string url = $"https://transporte-api.example:9644/api/RotaMonitor/" + _intRota.ToString();
                 string response = await client.GetStringAsync(url);
                 RotaMonitor rota_abertura = JsonConvert.DeserializeObject<RotaMonitor>(response);
                 return rota_abertura;
@@ -31,7 +31,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                var uri = new Uri(string.Format("http://transporte-api.example:9644/api/RotaMonitor/{0}", rota_monitor.ID_ROTA_MONITOR));
+                var uri = new Uri(string.Format("https://transporte-api.example:9644/api/RotaMonitor/{0}", rota_monitor.ID_ROTA_MONITOR));
                 var json = JsonConvert.SerializeObject(rota_monitor);
 
                 StringContent content = new StringContent(json, Encoding.UTF8, "application/json");
@@ -55,7 +55,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                var uri = new Uri(string.Format("http://transporte-api.example:9644/api/RotaMonitor/{0}", rota_monitor.ID_ROTA_ABERTURA));
+                var uri = new Uri(string.Format("https://transporte-api.example:9644/api/RotaMonitor/{0}", rota_monitor.ID_ROTA_ABERTURA));
 
                 await client.DeleteAsync(uri);
             }
@@ -70,7 +70,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                var uri = new Uri(string.Format("http://transporte-api.example:9644/api/RotaMonitor/{0}", rota_monitor.ID_ROTA_MONITOR));
+                var uri = new Uri(string.Format("https://transporte-api.example:9644/api/RotaMonitor/{0}", rota_monitor.ID_ROTA_MONITOR));
                 var json = JsonConvert.SerializeObject(rota_monitor);
 
                 StringContent content = new StringContent(json, Encoding.UTF8, "application/json");

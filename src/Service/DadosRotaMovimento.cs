@@ -18,7 +18,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = $"http://transporte-api.example:9644/api/RotaMovimento?idtransportado=" + _id.ToString() + "&datamovimento='" + _datamovimento + "'";
+                string url = $"https://transporte-api.example:9644/api/RotaMovimento?idtransportado=" + _id.ToString() + "&datamovimento='" + _datamovimento + "'";
                 string response = await client.GetStringAsync(url);
                 List<RotaMovimento> rota_movimento = JsonConvert.DeserializeObject<List<RotaMovimento>>(response);
                 return rota_movimento;
@@ -34,7 +34,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = $"http://transporte-api.example:9644/api/RotaMovimento?_id_rota=" + _id_rota_abertura.ToString() 
+                string url = $"https://transporte-api.example:9644/api/RotaMovimento?_id_rota=" + _id_rota_abertura.ToString() 
                     + "&_tipo_movimento=" + _tipo_movimento.ToString() + "&_data_movimento='" + _data_movimento 
                     + "'&_id_instituicao=" + _id_instituicao.ToString() + "&_sequencia=0";
 
@@ -53,7 +53,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = $"http://transporte-api.example:9644/api/RotaMovimentoAgrupaTipoMovimento?_id_rota=" + _id_rota.ToString() 
+                string url = $"https://transporte-api.example:9644/api/RotaMovimentoAgrupaTipoMovimento?_id_rota=" + _id_rota.ToString() 
                     + "&_data_movimento='" + _data_movimento + "'&_id_instituicao=" + _id_instituicao.ToString() + "&int_id_rotaabertura=" + id_rota_abertura.ToString() + "&_sequencia=99";
 
                 string response = await client.GetStringAsync(url);
@@ -76,7 +76,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                var uri = new Uri(string.Format("http://transporte-api.example:9644/api/RotaMovimento/{0}", rotamovimento.ID_ROTA_MOVIMENTO));
+                var uri = new Uri(string.Format("https://transporte-api.example:9644/api/RotaMovimento/{0}", rotamovimento.ID_ROTA_MOVIMENTO));
                 var json = JsonConvert.SerializeObject(rotamovimento);
 
                 StringContent content = new StringContent(json, Encoding.UTF8, "application/json");
@@ -101,7 +101,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                var uri = new Uri(string.Format("http://transporte-api.example:9644/api/RotaMovimento/{0}", rotamovimento.ID_ROTA_MOVIMENTO));
+                var uri = new Uri(string.Format("https://transporte-api.example:9644/api/RotaMovimento/{0}", rotamovimento.ID_ROTA_MOVIMENTO));
 
                 await client.DeleteAsync(uri);
             }

@@ -18,7 +18,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = $"http://transporte-api.example:9644/api/RotaPolyLinhas?_id=" + _id_rota.ToString() + "&_seq_inicial=" + _seq_inicial.ToString() +
+                string url = $"https://transporte-api.example:9644/api/RotaPolyLinhas?_id=" + _id_rota.ToString() + "&_seq_inicial=" + _seq_inicial.ToString() +
                     "&_seq_final=" + _seq_final.ToString();
                 string response = await client.GetStringAsync(url);
                 List<RotaPolyLinhas> rotapolylinha = JsonConvert.DeserializeObject<List<RotaPolyLinhas>>(response);
@@ -39,7 +39,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = new Uri(string.Format("http://transporte-api.example:9644/api/RotaPolyLinhas/{0}",
+                var uri = new Uri(string.Format("https://transporte-api.example:9644/api/RotaPolyLinhas/{0}",
                     rotapolylinha.ID_ROTA_POLYLINHAS));
                 var json = JsonConvert.SerializeObject(rotapolylinha);
 
@@ -65,7 +65,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                var uri = new Uri(string.Format("http://transporte-api.example:9644/api/RotaPolyLinhas/{0}", rotapolylinha.ID_ROTA_POLYLINHAS));
+                var uri = new Uri(string.Format("https://transporte-api.example:9644/api/RotaPolyLinhas/{0}", rotapolylinha.ID_ROTA_POLYLINHAS));
 
                 await client.DeleteAsync(uri);
             }

@@ -22,7 +22,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                string url = $"http://transporte-api.example:9644/api/Rota_Automatica_Dados?_id_turno=" + _id_turno.ToString() +
+                string url = $"https://transporte-api.example:9644/api/Rota_Automatica_Dados?_id_turno=" + _id_turno.ToString() +
                      "&_id_regiao=" + _id_regiao.ToString() + "&_id_dia_semana=" + _id_dia_semana.ToString()
                      + "&_id_usuario_adm=" + _id_usuario_adm.ToString();
 

@@ -23,7 +23,7 @@ namespace VelnoZa.Service
             {
 
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                String url = "http://transit-api.example:9644/api/" + $"Rubricas/{id}?id_usuario_administrador={id_usuario_administrador}";
+                String url = "https://transit-api.example:9644/api/" + $"Rubricas/{id}?id_usuario_administrador={id_usuario_administrador}";
                 var response = await client.GetStringAsync(url);
 
                 Rubrica rubrica =
@@ -44,7 +44,7 @@ namespace VelnoZa.Service
             {
 
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                String url = "http://transit-api.example:9644/api/" + $"Rubricas?_id_administrador={id_usuario_administrador}&_tx_descricao={Uri.EscapeDataString(tx_descricao)}";
+                String url = "https://transit-api.example:9644/api/" + $"Rubricas?_id_administrador={id_usuario_administrador}&_tx_descricao={Uri.EscapeDataString(tx_descricao)}";
                 var response = await client.GetStringAsync(url);
 
                 Rubrica rubrica =
@@ -64,7 +64,7 @@ namespace VelnoZa.Service
             {
 
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                String url = "http://transit-api.example:9644/api/" + $"Rubricas?_id_administrador={id_usuario_administrador}";
+                String url = "https://transit-api.example:9644/api/" + $"Rubricas?_id_administrador={id_usuario_administrador}";
                 var response = await client.GetStringAsync(url);
 
                 List<Rubrica> rubrica =
@@ -83,7 +83,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                var uri = new Uri(string.Format("http://transit-api.example:9644/api/Rubricas/{0}", rubrica.ID_RUBRICA)); 
+                var uri = new Uri(string.Format("https://transit-api.example:9644/api/Rubricas/{0}", rubrica.ID_RUBRICA)); 
                 var json = JsonConvert.SerializeObject(rubrica);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
 
@@ -109,7 +109,7 @@ namespace VelnoZa.Service
             {
 
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                var uri = new Uri(string.Format("http://transit-api.example:9644/api/Rubricas/{0}", rubrica.ID_RUBRICA)); 
+                var uri = new Uri(string.Format("https://transit-api.example:9644/api/Rubricas/{0}", rubrica.ID_RUBRICA)); 
                 var json = JsonConvert.SerializeObject(rubrica);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
 
@@ -133,7 +133,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                var uri = new Uri(string.Format("http://transit-api.example:9644/api/Rubricas/{0}", rubrica.ID_RUBRICA));
+                var uri = new Uri(string.Format("https://transit-api.example:9644/api/Rubricas/{0}", rubrica.ID_RUBRICA));
 
                 var response = await client.DeleteAsync(uri);
 

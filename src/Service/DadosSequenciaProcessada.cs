@@ -19,7 +19,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                String url = "http://transit-api.example:9644/api/" + $"Rota_Sequencia_Processada?_id_rota_abertura={_idrotaabertura}&_sequencia={_sequencia}";
+                String url = "https://transit-api.example:9644/api/" + $"Rota_Sequencia_Processada?_id_rota_abertura={_idrotaabertura}&_sequencia={_sequencia}";
                 var response = await client.GetStringAsync(url);
 
                 List<RotaSequenciaProcessada> transportadosRota =
@@ -37,7 +37,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                var uri = new Uri(string.Format("http://transit-api.example:9644/api/Rota_Sequencia_Processada/{0}", rotasequenciaprocessada.ID_SEQUENCIA_PROCESSADA)); 
+                var uri = new Uri(string.Format("https://transit-api.example:9644/api/Rota_Sequencia_Processada/{0}", rotasequenciaprocessada.ID_SEQUENCIA_PROCESSADA)); 
                 var json = JsonConvert.SerializeObject(rotasequenciaprocessada);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
 
@@ -61,7 +61,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                var uri = new Uri(string.Format("http://transit-api.example:9644/api/Rota_Sequencia_Processada/{0}", rotasequenciaprocessada.ID_SEQUENCIA_PROCESSADA));
+                var uri = new Uri(string.Format("https://transit-api.example:9644/api/Rota_Sequencia_Processada/{0}", rotasequenciaprocessada.ID_SEQUENCIA_PROCESSADA));
 
                 var response = await client.DeleteAsync(uri);
 

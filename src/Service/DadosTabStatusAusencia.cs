@@ -16,7 +16,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                String url = "http://transit-api.example:9644/api/" + $"StatusAusencia/";
+                String url = "https://transit-api.example:9644/api/" + $"StatusAusencia/";
                 var response = await client.GetStringAsync(url);
 
                 List<StatusAusencia> statusausencia =
@@ -36,7 +36,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                String url = "http://transit-api.example:9644/api/" + $"TransportadoResponsavel/{intresponsavel}?blnResponsavel={blnAdministrador}";
+                String url = "https://transit-api.example:9644/api/" + $"TransportadoResponsavel/{intresponsavel}?blnResponsavel={blnAdministrador}";
                 var response = await client.GetStringAsync(url);
 
                 List<TransportadoResponsavel> transportadoresponsavel =

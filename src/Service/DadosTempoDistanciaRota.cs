@@ -20,7 +20,7 @@ namespace VelnoZa.Service
 
             try
             {
-                var url = "http://transit-api.example:9644/api/Tempo_Distancia_Rota/" + _id_codigo.ToString();
+                var url = "https://transit-api.example:9644/api/Tempo_Distancia_Rota/" + _id_codigo.ToString();
                 var response = await client.GetStringAsync(url);
 
                 List<TempoDistanciaRota> tempodistancia = JsonConvert.DeserializeObject<List<TempoDistanciaRota>>(response);
@@ -39,7 +39,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                var url = "http://transit-api.example:9644/api/Tempo_Distancia_Rota/{0}";
+                var url = "https://transit-api.example:9644/api/Tempo_Distancia_Rota/{0}";
                 var uri = new Uri(string.Format(url, tempodistancia.ID_TEMPO_DISTANCIA_ROTA));
                 var json = JsonConvert.SerializeObject(tempodistancia);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
@@ -62,7 +62,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                var url = "http://transit-api.example:9644/api/Tempo_Distancia_Rota/{0}";
+                var url = "https://transit-api.example:9644/api/Tempo_Distancia_Rota/{0}";
                 var uri = new Uri(string.Format(url, tempodistancia.ID_ROTA));
                 await client.DeleteAsync(uri);
             }

@@ -17,7 +17,7 @@ namespace VelnoZa.Service
 
             try
             {
-                var url = "http://transit-api.example:9644/api/Token?int_id_usuario=" + _id_usuario.ToString() + "&_str_usuario='" + Uri.EscapeDataString(_str_usuario ?? string.Empty) + "'";
+                var url = "https://transit-api.example:9644/api/Token?int_id_usuario=" + _id_usuario.ToString() + "&_str_usuario='" + Uri.EscapeDataString(_str_usuario ?? string.Empty) + "'";
                 var response = await client.GetStringAsync(url);
 
                 Object tokenseguranca = JsonConvert.DeserializeObject<Object>(response);

@@ -19,7 +19,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = $"http://transporte-api.example:9644/api/Transportadoes/" + intidtransportado.ToString() + "?_codigoadministrador=" + id_usuario_administrador.ToString();
+                string url = $"https://transporte-api.example:9644/api/Transportadoes/" + intidtransportado.ToString() + "?_codigoadministrador=" + id_usuario_administrador.ToString();
 
                 string response = await client.GetStringAsync(url);
                 List<Transportado> transportados = JsonConvert.DeserializeObject<List<Transportado>>(response);
@@ -38,7 +38,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = $"http://transporte-api.example:9644/api/Transportadoes?id_usuario_responsavel=" + id_usuario_responsavel.ToString();
+                string url = $"https://transporte-api.example:9644/api/Transportadoes?id_usuario_responsavel=" + id_usuario_responsavel.ToString();
 
                 string response = await client.GetStringAsync(url);
                 List<Transportado> transportados = JsonConvert.DeserializeObject<List<Transportado>>(response);
@@ -56,7 +56,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = $"http://transporte-api.example:9644/api/Transportadoes?_idinstituicao=" + _idinstituicao.ToString();
+                string url = $"https://transporte-api.example:9644/api/Transportadoes?_idinstituicao=" + _idinstituicao.ToString();
 
                 string response = await client.GetStringAsync(url);
                 List<Transportado> transportados = JsonConvert.DeserializeObject<List<Transportado>>(response);
@@ -75,7 +75,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = $"http://transporte-api.example:9644/api/transportadoes/{_codigo}";
+                string url = $"https://transporte-api.example:9644/api/transportadoes/{_codigo}";
 
                 string response = await client.GetStringAsync(url);
                 List<Transportado> transportados = JsonConvert.DeserializeObject<List<Transportado>>(response);
@@ -93,7 +93,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = $"http://transporte-api.example:9644/api/Transportadoes?_nome=" + _nome;
+                string url = $"https://transporte-api.example:9644/api/Transportadoes?_nome=" + _nome;
 
                 string response = await client.GetStringAsync(url);
                 Transportado transportados = JsonConvert.DeserializeObject<Transportado>(response);
@@ -112,7 +112,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = $"http://transporte-api.example:9644/api/transportadoes/{transportado.ID_TRANSPORTADO}";
+                string url = $"https://transporte-api.example:9644/api/transportadoes/{transportado.ID_TRANSPORTADO}";
                 string json = JsonConvert.SerializeObject(transportado);
                 var content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
 
@@ -136,7 +136,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = $"http://transporte-api.example:9644/api/transportadoes/{transportado.ID_TRANSPORTADO}";
+                string url = $"https://transporte-api.example:9644/api/transportadoes/{transportado.ID_TRANSPORTADO}";
 
                 string json = JsonConvert.SerializeObject(transportado);
 
@@ -161,7 +161,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = $"http://transporte-api.example:9644/api/transportadoes/{transportado.ID_TRANSPORTADO}";
+                string url = $"https://transporte-api.example:9644/api/transportadoes/{transportado.ID_TRANSPORTADO}";
 
                 await client.DeleteAsync(url);
 

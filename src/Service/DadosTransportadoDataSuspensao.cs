@@ -27,7 +27,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var url = "http://transit-api.example:9644/api/transportadodatasuspensao/";
+                var url = "https://transit-api.example:9644/api/transportadodatasuspensao/";
 
                 var response = await client.GetStringAsync(url);
 
@@ -48,7 +48,7 @@ namespace VelnoZa.Service
 
             try
             {
-                var url = "http://transit-api.example:9644/api/transportadodatasuspensao/" + idRota.ToString();
+                var url = "https://transit-api.example:9644/api/transportadodatasuspensao/" + idRota.ToString();
                 var response = await client.GetStringAsync(url);
 
                 List<TransportadoDataSuspensao> transportadoDataSuspensao = JsonConvert.DeserializeObject<List<TransportadoDataSuspensao>>(response);
@@ -72,7 +72,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var url = "http://transit-api.example:9644/Api/TransportadoRetiradoRota?dataretirada='" + _data + "'&idtransportado=" + _transportado.ToString() + "&idresponsavel=" + _responsavel.ToString();
+                var url = "https://transit-api.example:9644/Api/TransportadoRetiradoRota?dataretirada='" + _data + "'&idtransportado=" + _transportado.ToString() + "&idresponsavel=" + _responsavel.ToString();
 
                 var response = await client.GetStringAsync(url);
 
@@ -96,7 +96,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var url = "http://transit-api.example:9644/Api/TransportadoRetiradoRota?dataretirada='" + _dataretirada + "'";
+                var url = "https://transit-api.example:9644/Api/TransportadoRetiradoRota?dataretirada='" + _dataretirada + "'";
 
                 var response = await client.GetStringAsync(url);
 
@@ -119,7 +119,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var url = "http://transit-api.example:9644/Api/TransportadoRetiradoRota?dataretirada='" + data_retirada + "'&idtransportado=" + idtransportado.ToString() + "&idresponsavel=" + idresponsavel.ToString() + "&idcodigooperacao=" + idcodigooperacao.ToString() + "&idadministrador=" + idadministrador.ToString();
+                var url = "https://transit-api.example:9644/Api/TransportadoRetiradoRota?dataretirada='" + data_retirada + "'&idtransportado=" + idtransportado.ToString() + "&idresponsavel=" + idresponsavel.ToString() + "&idcodigooperacao=" + idcodigooperacao.ToString() + "&idadministrador=" + idadministrador.ToString();
 
                 var response = await client.GetStringAsync(url);
 

@@ -21,7 +21,7 @@ namespace VelnoZa.Service
 
             try
             {
-                var url = "http://transit-api.example:9644/api/TRANSPORTADORESPONSAVEL/";
+                var url = "https://transit-api.example:9644/api/TRANSPORTADORESPONSAVEL/";
                 var response = await client.GetStringAsync(url);
 
                 List<TransportadoResponsavel> transportadoresponsavel = JsonConvert.DeserializeObject<List<TransportadoResponsavel>>(response);
@@ -41,7 +41,7 @@ namespace VelnoZa.Service
 
             try
             {
-                var url = "http://transit-api.example:9644/api/TRANSPORTADORESPONSAVEL/" + _IdCodigotransportado.ToString() + "?blnResponsavel=" + blnAdministrador.ToString();
+                var url = "https://transit-api.example:9644/api/TRANSPORTADORESPONSAVEL/" + _IdCodigotransportado.ToString() + "?blnResponsavel=" + blnAdministrador.ToString();
                 var response = await client.GetStringAsync(url);
 
                 List<TransportadoResponsavel> transportadoresponsavel = JsonConvert.DeserializeObject<List<TransportadoResponsavel>>(response);
@@ -61,7 +61,7 @@ namespace VelnoZa.Service
 
             try
             {
-                var url = "http://transit-api.example:9644/api/TransportadoResponsavel/" + _IdCodigotransportador.ToString();
+                var url = "https://transit-api.example:9644/api/TransportadoResponsavel/" + _IdCodigotransportador.ToString();
 
                 var response = await client.GetStringAsync(url);
 
@@ -81,7 +81,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                var url = "http://transit-api.example:9644/api/transportadoresponsavel/{0}";
+                var url = "https://transit-api.example:9644/api/transportadoresponsavel/{0}";
                 var uri = new Uri(string.Format(url, transportadoresponsavel.ID_RESPONSAVEL));
 
                 var json = JsonConvert.SerializeObject(transportadoresponsavel);
@@ -102,7 +102,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                var url = "http://transit-api.example:9644/api/transportadoresponsavel/{0}";
+                var url = "https://transit-api.example:9644/api/transportadoresponsavel/{0}";
                 var uri = new Uri(string.Format(url, transportadoresponsavel.ID_TRANSPORTADO));
                 await client.DeleteAsync(uri);
             }

@@ -19,7 +19,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://api.transporte.example:9644/api/TransportadoRetiradoRota?dataretirada=" + _dataretirada;
+                string url = "https://api.transporte.example:9644/api/TransportadoRetiradoRota?dataretirada=" + _dataretirada;
 
 
                 var response = await client.GetStringAsync(url);
@@ -38,7 +38,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://api.transporte.example:9644/api/TransportadoRetiradoRota?dataretirada='" + _dataretirada + "'&idtransportado=" + _intTransportado.ToString() + "&idresponsavel=" + _intResponsavel.ToString() + "&idcodigooperacao=" + _codigooperacao.ToString() + "&idadministrador="+ idadministrador.ToString();
+                string url = "https://api.transporte.example:9644/api/TransportadoRetiradoRota?dataretirada='" + _dataretirada + "'&idtransportado=" + _intTransportado.ToString() + "&idresponsavel=" + _intResponsavel.ToString() + "&idcodigooperacao=" + _codigooperacao.ToString() + "&idadministrador="+ idadministrador.ToString();
 
 
                 var response = await client.GetStringAsync(url);
@@ -58,7 +58,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://api.transporte.example:9644/api/TransportadoRetiradoRota?dataretirada='" + _data_retirada + "'&idrota=" + _idrota.ToString();
+                string url = "https://api.transporte.example:9644/api/TransportadoRetiradoRota?dataretirada='" + _data_retirada + "'&idrota=" + _idrota.ToString();
 
 
                 var response = await client.GetStringAsync(url);
@@ -77,7 +77,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://api.transporte.example:9644/api/RetiradoRotaStatusAusencia?_id_rota=" + _id_rota.ToString() + "&_data_movimento='" + _data_movimento + "'&_id_instituicao=" + _id_instituicao.ToString();
+                string url = "https://api.transporte.example:9644/api/RetiradoRotaStatusAusencia?_id_rota=" + _id_rota.ToString() + "&_data_movimento='" + _data_movimento + "'&_id_instituicao=" + _id_instituicao.ToString();
 
 
                 var response = await client.GetStringAsync(url);
@@ -96,7 +96,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://api.transporte.example:9644/api/TransportadoRetiradoRota/{0}";
+                string url = "https://api.transporte.example:9644/api/TransportadoRetiradoRota/{0}";
 
                 // organiza a url informando o endpoint
                 Uri uri = new Uri(string.Format(url, transportadoretiradorota.ID_TRANSPORTADO_RETIRADO_ROTA));
@@ -128,7 +128,7 @@ namespace VelnoZa.Service
                 //Valida Header
                 client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://api.transporte.example:9644/api/TransportadoRetiradoRota/{0}";
+                string url = "https://api.transporte.example:9644/api/TransportadoRetiradoRota/{0}";
 
                 //Organiza URL
                 Uri uri = new Uri(string.Format(url, transportadoretiradorota.ID_TRANSPORTADO_RETIRADO_ROTA));

@@ -19,7 +19,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transportes.example:9644/api/transportadorota/";
+                string url = "https://transportes.example:9644/api/transportadorota/";
                 string response = await client.GetStringAsync(url);
                 List<TransportadoRota> transportadosRota = JsonConvert.DeserializeObject<List<TransportadoRota>>(response);
 
@@ -38,7 +38,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transportes.example:9644/api/rota/transportadorotaespecial/rota?id=" + idRota.ToString() + "&blntipo=" + blnTipo.ToString();
+                string url = "https://transportes.example:9644/api/rota/transportadorotaespecial/rota?id=" + idRota.ToString() + "&blntipo=" + blnTipo.ToString();
                 string response = await client.GetStringAsync(url);
                 List<TransportadoRota> transportadosRota = JsonConvert.DeserializeObject<List<TransportadoRota>>(response);
 
@@ -57,7 +57,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transportes.example:9644/api/TransportadoRota?_id_Rota=" + idRota.ToString();
+                string url = "https://transportes.example:9644/api/TransportadoRota?_id_Rota=" + idRota.ToString();
                 string response = await client.GetStringAsync(url);
                 List<TransportadoRota> transportadosRota = JsonConvert.DeserializeObject<List<TransportadoRota>>(response);
 
@@ -75,7 +75,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transportes.example:9644/api/rota/transportadorotaespecial/transportado?codtransportado=" + idtransportado.ToString();
+                string url = "https://transportes.example:9644/api/rota/transportadorotaespecial/transportado?codtransportado=" + idtransportado.ToString();
                 string response = await client.GetStringAsync(url);
                 List<TransportadoRota> transportadosRota = JsonConvert.DeserializeObject<List<TransportadoRota>>(response);
 
@@ -93,7 +93,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transportes.example:9644/api/TransportadoRota?_idTransportado=" + idtransportado.ToString() + "&_id_Rota=" + idrota.ToString() + "&_blnAluno=" + blnAluno.ToString();
+                string url = "https://transportes.example:9644/api/TransportadoRota?_idTransportado=" + idtransportado.ToString() + "&_id_Rota=" + idrota.ToString() + "&_blnAluno=" + blnAluno.ToString();
                 string response = await client.GetStringAsync(url);
                 TransportadoRota transportadosRota = JsonConvert.DeserializeObject<TransportadoRota>(response);
 
@@ -112,7 +112,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transportes.example:9644/api/TransportadoRota?_id_rota=" + _id_rota.ToString() + "&_id_instituicao=" + _id_escola.ToString();
+                string url = "https://transportes.example:9644/api/TransportadoRota?_id_rota=" + _id_rota.ToString() + "&_id_instituicao=" + _id_escola.ToString();
                 string response = await client.GetStringAsync(url);
                 List<TransportadoRota> transportadosRota = JsonConvert.DeserializeObject<List<TransportadoRota>>(response);
 
@@ -130,7 +130,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = new Uri(string.Format("http://transportes.example:9644/api/transportadorota/{0}", transportadorota.ID_TRANSPORTADO_ROTA));
+                var uri = new Uri(string.Format("https://transportes.example:9644/api/transportadorota/{0}", transportadorota.ID_TRANSPORTADO_ROTA));
                 var json = JsonConvert.SerializeObject(transportadorota);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
 
@@ -158,7 +158,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = new Uri(string.Format("http://transportes.example:9644/api/transportadorota/{0}", transportadorota.ID_TRANSPORTADO_ROTA));
+                var uri = new Uri(string.Format("https://transportes.example:9644/api/transportadorota/{0}", transportadorota.ID_TRANSPORTADO_ROTA));
                 var json = JsonConvert.SerializeObject(transportadorota);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
 
@@ -185,7 +185,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = new Uri(string.Format("http://transportes.example:9644/api/transportadorota/{0}", transportadorota.ID_TRANSPORTADO_ROTA));
+                var uri = new Uri(string.Format("https://transportes.example:9644/api/transportadorota/{0}", transportadorota.ID_TRANSPORTADO_ROTA));
 
                 HttpResponseMessage response = null;
                 response = await client.DeleteAsync(uri);
@@ -211,7 +211,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = new Uri(string.Format("http://transportes.example:9644/api/transportadorotaespecial/" + idRota.ToString()));
+                var uri = new Uri(string.Format("https://transportes.example:9644/api/transportadorotaespecial/" + idRota.ToString()));
                 
                 HttpResponseMessage response = null;
                 response = await client.DeleteAsync(uri);

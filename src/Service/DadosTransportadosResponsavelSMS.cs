@@ -15,7 +15,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                string url = "http://transportes.example:9644/api/TransportadoResponsavelSMS/";
+                string url = "https://transportes.example:9644/api/TransportadoResponsavelSMS/";
                 string response = await client.GetStringAsync(url);
                 List<TransportadoResponsavelSMS> transportadoresponsavelsms = JsonConvert.DeserializeObject<List<TransportadoResponsavelSMS>>(response);
 
@@ -31,7 +31,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                string url = "http://transportes.example:9644/api/TransportadoResponsavelSMS/" + intRota.ToString();
+                string url = "https://transportes.example:9644/api/TransportadoResponsavelSMS/" + intRota.ToString();
                 string response = await client.GetStringAsync(url);
                 List<TransportadoResponsavelSMS> transportadoresponsavelsms = JsonConvert.DeserializeObject<List<TransportadoResponsavelSMS>>(response);
 

@@ -18,7 +18,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                string url = $"http://transporte-api.example:9644/api/turno/";
+                string url = $"https://transporte-api.example:9644/api/turno/";
 
                 string response = await client.GetStringAsync(url);
                 List<Turno> turno = JsonConvert.DeserializeObject<List<Turno>>(response);
@@ -35,7 +35,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                string url = $"http://transporte-api.example:9644/api/turno/{turno.ID_TURNO}";
+                string url = $"https://transporte-api.example:9644/api/turno/{turno.ID_TURNO}";
                 string json = JsonConvert.SerializeObject(turno);
                 var content = new StringContent(json, System.Text.Encoding.UTF8, "application/json");
 
@@ -58,7 +58,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                string url = $"http://transporte-api.example:9644/api/turno/{turno.ID_TURNO}";
+                string url = $"https://transporte-api.example:9644/api/turno/{turno.ID_TURNO}";
 
                 string json = JsonConvert.SerializeObject(turno);
 
@@ -82,7 +82,7 @@ namespace VelnoZa.Service
         {
             try
             {
-                string url = $"http://transporte-api.example:9644/api/turno/{turno.ID_TURNO}";
+                string url = $"https://transporte-api.example:9644/api/turno/{turno.ID_TURNO}";
 
                 HttpResponseMessage response = await client.DeleteAsync(url);
 

@@ -17,7 +17,7 @@ namespace VelnoZa.Service
             try
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
-                string url = "http://transportes.example:9644/api/Usuario?_txusuario='" + Uri.EscapeDataString(_usuario ?? string.Empty) + "'" + "&_senha=" + _senha.ToString();
+                string url = "https://transportes.example:9644/api/Usuario?_txusuario='" + Uri.EscapeDataString(_usuario ?? string.Empty) + "'" + "&_senha=" + _senha.ToString();
                 string response = await client.GetStringAsync(url);
                 Usuario usuario = JsonConvert.DeserializeObject<Usuario>(response);
 
@@ -35,7 +35,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transportes.example:9644/api/Usuario?_id_responsavel=" + _responsavel.ToString();
+                string url = "https://transportes.example:9644/api/Usuario?_id_responsavel=" + _responsavel.ToString();
                 string response = await client.GetStringAsync(url);
                 Usuario usuario = JsonConvert.DeserializeObject<Usuario>(response);
 
@@ -54,7 +54,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                string url = "http://transportes.example:9644/api/Usuario?_txusuario='" + Uri.EscapeDataString(_usuario ?? string.Empty) + "'";
+                string url = "https://transportes.example:9644/api/Usuario?_txusuario='" + Uri.EscapeDataString(_usuario ?? string.Empty) + "'";
                 string response = await client.GetStringAsync(url);
                 Usuario usuario = JsonConvert.DeserializeObject<Usuario>(response);
 
@@ -72,7 +72,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = new Uri(string.Format("http://transportes.example:9644/api/usuario/{0}", usuario.ID_USUARIO));
+                var uri = new Uri(string.Format("https://transportes.example:9644/api/usuario/{0}", usuario.ID_USUARIO));
                 var json = JsonConvert.SerializeObject(usuario);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
 
@@ -99,7 +99,7 @@ namespace VelnoZa.Service
             {
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", App.Token_Seguranca_Jwt);
 
-                var uri = new Uri(string.Format("http://transportes.example:9644/api/usuario/{0}", usuario.ID_USUARIO));
+                var uri = new Uri(string.Format("https://transportes.example:9644/api/usuario/{0}", usuario.ID_USUARIO));
                 var json = JsonConvert.SerializeObject(usuario);
                 var content = new StringContent(json, Encoding.UTF8, "application/json");
 

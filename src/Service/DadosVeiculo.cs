@@ -12,7 +12,7 @@ namespace VelnoZa.Service
     {
         HttpClient client = new HttpClient();
 
-        const string url = "http://transporte-api.example:9644/api/veiculo/{0}";
+        const string url = "https://transporte-api.example:9644/api/veiculo/{0}";
 
         /// <summary>
         /// Veículos do administrador; com _id_veiculo 0 vêm todos, senão a lista só com esse veículo.

@@ -10,7 +10,7 @@ namespace VelnoZa.Service
 {
     class InternetDisponivel
     {
-        private const string CheckUrl = "http://servidor.transporte.example:9644/";
+        private const string CheckUrl = "https://servidor.transporte.example:9644/";
 
         /// <summary>
         /// Verifica se o servidor principal está disponível

@@ -1,6 +1,6 @@
 // Replacements of the outside services: viacep, IBGE, Google Maps web APIs, FCM, SMTP, google.com:80.
-// Listeners on loopback: 9644 (REST API), 80 (viacep, IBGE, google.com), 443 (maps and fcm.googleapis.com,
-// certificate made by stubs/setup), 587 (SMTP, see ExternosSmtp.cs).
+// Listeners on loopback: 9644 (REST API over TLS), 80 (viacep, IBGE, google.com), 443 (maps and
+// fcm.googleapis.com); both TLS ports use the certificate made by stubs/setup; 587 (SMTP, see ExternosSmtp.cs).
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Net;
@@ -34,7 +34,7 @@ public static partial class Externos
         Certificado = X509Certificate2.CreateFromPemFile(Path.Combine(PastaTls, "server.crt"), Path.Combine(PastaTls, "server.key"));
         builder.WebHost.ConfigureKestrel(o =>
         {
-            o.Listen(IPAddress.Loopback, 9644);
+            o.Listen(IPAddress.Loopback, 9644, l => l.UseHttps(Certificado));
             o.Listen(IPAddress.Loopback, 80);
             o.Listen(IPAddress.Loopback, 443, l => l.UseHttps(Certificado));
         });
@@ -42,7 +42,7 @@ public static partial class Externos
 
     public static void Mapear(WebApplication app)
     {
-        // InternetDisponivel: google.com:80 and http://servidor.transporte.example:9644/ must answer.
+        // InternetDisponivel: google.com:80 and https://servidor.transporte.example:9644/ must answer.
         app.MapGet("/", () => "ok");
         MapearCep(app);
         MapearIbge(app);
