@@ -34,8 +34,8 @@ namespace VelnoZa.Droid
         }
 
         /// <summary>
-        /// Runs for every activity created and repeats the setup from OnCreate, including
-        /// registering the callbacks again.
+        /// Runs for every activity created and repeats the setup from OnCreate. The callbacks
+        /// stay registered once, from OnCreate, so each creation runs this a single time.
         /// </summary>
         public void OnActivityCreated(Activity activity, Bundle savedInstanceState)
         {
@@ -44,8 +44,6 @@ namespace VelnoZa.Droid
             PushNotification.Plugin.CrossPushNotification.Initialize<CrossPushNotificationListener>("1097612745429");
 
             StartPushService();
-
-            RegisterActivityLifecycleCallbacks(this);
         }
 
         public static void StartPushService()
