@@ -1206,13 +1206,13 @@ namespace VelnoZa.ViewModels
                             // A pupil stop is looked up on the server by pupil and route; no row
                             // means it is added, otherwise it is updated with the row id held in
                             // the list.
-                            registrotransportadorota = await dadostransportadorota.GetTransportadoIdRotaIdTransportadoAsync(listaatualizada.Id_Transportado, intCodigoRota,true);
+                            registrotransportadorota = await dadostransportadorota.GetTransportadoIdRotaIdTransportadoAsync(listaatualizada.Id_Transportado, _idcodrota,true);
 
                             if (registrotransportadorota == null)
                             {
                                 TransportadoRota novoTransportadoRota = new TransportadoRota
                                 {
-                                    ID_ROTA = intCodigoRota,
+                                    ID_ROTA = _idcodrota,
                                     ID_TRANSPORTADO = listaatualizada.Id_Transportado,
                                     SEQUENCIA = listaatualizada.Sequencia,
                                     ID_INSTITUICAO = listaatualizada.Id_Instituicao,
@@ -1226,7 +1226,7 @@ namespace VelnoZa.ViewModels
                                 TransportadoRota novoTransportadoRota = new TransportadoRota
                                 {
                                     ID_TRANSPORTADO_ROTA = listaatualizada.Id_TransportadoRota,
-                                    ID_ROTA = intCodigoRota,
+                                    ID_ROTA = _idcodrota,
                                     ID_TRANSPORTADO = listaatualizada.Id_Transportado,
                                     SEQUENCIA = listaatualizada.Sequencia,
                                     ID_INSTITUICAO = listaatualizada.Id_Instituicao,
@@ -1243,7 +1243,7 @@ namespace VelnoZa.ViewModels
                             {
                                 TransportadoRota novoTransportadoRota = new TransportadoRota
                                 {
-                                    ID_ROTA = intCodigoRota,
+                                    ID_ROTA = _idcodrota,
                                     ID_TRANSPORTADO = 0,
                                     SEQUENCIA = listaatualizada.Sequencia,
                                     ID_INSTITUICAO = listaatualizada.Id_Instituicao
@@ -1255,7 +1255,7 @@ namespace VelnoZa.ViewModels
                                 TransportadoRota novoTransportadoRota = new TransportadoRota
                                 {
                                     ID_TRANSPORTADO_ROTA = listaatualizada.Id_TransportadoRota,
-                                    ID_ROTA = intCodigoRota,
+                                    ID_ROTA = _idcodrota,
                                     ID_TRANSPORTADO = 0,
                                     SEQUENCIA = listaatualizada.Sequencia,
                                     ID_INSTITUICAO = listaatualizada.Id_Instituicao
