@@ -102,12 +102,13 @@ namespace VelnoZa.ViewModels
                 {
                     intVezes = intVezes + 1;
                 }
-                administrador_existe = await dadosadministrador.GetAdministradorNomeAsync(strusuario.Trim());
+                administrador_existe = await dadosadministrador.GetAdministradorNomeAsync(txtUsuario.Text.Trim());
                 if (administrador_existe != null)
                 {
                     intVezes = intVezes + 1;
                 }
-                if (intVezes > 1)
+                // A kept name finds the user's own account once; a new name may be held by none.
+                if (intVezes > (string.Equals(txtUsuario.Text.Trim(), strusuario.Trim(), StringComparison.OrdinalIgnoreCase) ? 1 : 0))
                 {
                     actLoad.IsRunning = false;
                     await DisplayAlert("ATENÇÃO", "Nome de usuário escolhido já está em uso. Por favor, escolha outro.", "Continuar");

@@ -63,15 +63,23 @@ namespace VelnoZa.Tests
             Assert.Null(Administrador(email).Result);
         }
 
-        [Fact]
-        public async Task CondutorCriadoNoPrimeiroAcessoEntraNoMenuDoCondutor()
+        /// <summary>A driver of a new administrator gets its first access and logs in; gives both user names.</summary>
+        async Task<(string Administrador, string Condutor)> EntrarCondutorNovo()
         {
-            var administrador = await Administrador(CriarAdministrador().Email);
+            var conta = CriarAdministrador();
+            var administrador = await Administrador(conta.Email);
             var email = NovoEmail("cond");
             await new DadosCondutor().AddCondutorAsync(new CondutorCL { TX_CONDUTOR = "José Souza", EMAIL_CONDUTOR = email, ID_USUARIO_ADMINISTRADOR = administrador.ID_USUARIO_ADMINISTRADOR });
             PrimeiroAcesso(1, email);
             var (usuario, senha, _) = Credenciais(email);
             Entrar(usuario, senha);
+            return (conta.Usuario, usuario);
+        }
+
+        [Fact]
+        public async Task CondutorCriadoNoPrimeiroAcessoEntraNoMenuDoCondutor()
+        {
+            await EntrarCondutorNovo();
             Fazer("menu");
             // a driver also carries its administrator's id: the driver's menu, not the administrator's
             Assert.Matches(@"\[0\] Rota\s+\[1\] Atualizar Senhas\s+\[2\] Sobre\s+\[3\] Sair", Tela);
@@ -157,6 +165,18 @@ namespace VelnoZa.Tests
             Abrir("Sair");
             Entrar(novo, "583920");
             Assert.Contains("MainMenu", Tela);
+        }
+
+        [Fact]
+        public async Task SenhaAlteracaoRecusaNomeDeOutraContaEAceitaOProprio()
+        {
+            var (administrador, condutor) = await EntrarCondutorNovo();
+            Abrir("Atualizar Senhas");
+            // the administrator's name, held by another account, is refused; the driver's own name is kept
+            Fazer("type txtUsuario " + administrador, "type txtSenha 583920", "tap Gravar");
+            Assert.Contains("Nome de usuário escolhido já está em uso", Tela);
+            Fazer("answer Continuar", "type txtUsuario " + condutor, "tap Gravar");
+            Assert.Contains("Os dados para acesso são", Tela);
         }
 
         [Fact]
