@@ -320,8 +320,7 @@ namespace VelnoZa.ViewModels
             }
 
             // Runs even when the e-mail is empty. An address already held by a guardian is
-            // rejected. A failed lookup throws out of this method into the async void click
-            // handler, not into the alert.
+            // rejected. A failed lookup returns null, as for an address no guardian holds.
             responsavelcl = await dadosresponsavel.GetResponsavelEmailAsync(txEmail.Text);
 
             if (responsavelcl != null)
