@@ -86,6 +86,18 @@ namespace VelnoZa.Tests
         }
 
         [Fact]
+        public async Task PrimeiroAcessoDeEmailComDoisCondutoresLigaUmAcessoACadaUm()
+        {
+            var administrador = (await Administrador(CriarAdministrador().Email)).ID_USUARIO_ADMINISTRADOR;
+            var email = NovoEmail("cond");
+            foreach (var nome in new[] { "José Souza", "João Souza" })
+                await new DadosCondutor().AddCondutorAsync(new CondutorCL { TX_CONDUTOR = nome, EMAIL_CONDUTOR = email, ID_USUARIO_ADMINISTRADOR = administrador });
+            PrimeiroAcesso(1, email);
+            var acessos = (await new DadosCondutor().GetCondutorAsync(administrador)).Select(c => c.ID_MOTORISTA_ACESSO);
+            Assert.Equal(2, acessos.Where(a => a > 0).Distinct().Count());
+        }
+
+        [Fact]
         public async Task ResponsavelCriadoNoPrimeiroAcessoEntraNoMenuDoResponsavel()
         {
             var administrador = await Administrador(CriarAdministrador().Email);
