@@ -587,7 +587,8 @@ namespace VelnoZa.ViewModels
             try
             {
                
-                if (intTipoUsuario == 1)
+                // With no type chosen (0) the form check runs too, and it names the missing type.
+                if (intTipoUsuario <= 1)
                 {
 
                     var valido = await ValidarCampos();
@@ -902,7 +903,7 @@ namespace VelnoZa.ViewModels
             {
                 await Task.Delay(100);
                 Regex re = new Regex(strRegex);
-                if (!re.IsMatch(email))
+                if (!re.IsMatch(email ?? string.Empty))
                 {
                     emailValido = false;
                 }

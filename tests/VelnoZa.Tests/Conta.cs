@@ -63,6 +63,21 @@ namespace VelnoZa.Tests
             Assert.Null(Administrador(email).Result);
         }
 
+        [Fact]
+        public void PrimeiroAcessoSemEmailOuSemTipoPedeOQueFaltaEGravaNada()
+        {
+            Fazer("gps -23.5613 -46.6565", "tap Primeiro acesso");
+            Esperar(2500);
+            Fazer("tap Retornar", "pick lstTipoUsuario 2", "tap Gerar Acesso");
+            Assert.Contains("Este e-mail não é válido.", Tela);
+            Fazer("answer Retornar", "tap Sair", "tap Primeiro acesso");
+            Esperar(2500);
+            var email = NovoEmail("resp");
+            Fazer("tap Retornar", "type txEmail " + email, "tap Gerar Acesso");
+            Assert.Contains("\"Dados inválidos\": Tipo usuário", Tela);
+            Assert.False(Directory.Exists(PastaEmails) && Directory.GetFiles(PastaEmails).Any(f => File.ReadAllText(f).Contains(email)));
+        }
+
         /// <summary>A driver of a new administrator gets its first access and logs in; gives both user names.</summary>
         async Task<(string Administrador, string Condutor)> EntrarCondutorNovo()
         {
