@@ -286,6 +286,7 @@ namespace VelnoZa.ViewModels
             fraRota2.IsVisible = true;
             lblTransp.IsVisible = true;
             LblOrdem.Text = "1º Embarque";
+            swOrdemEmbarque.IsToggled = false;
             // Zero here, together with intpRroximaSequencia 0, marks an empty route; the first add
             // then starts numbering at 2.
             EntInformada.Text = "0";

@@ -82,6 +82,18 @@ namespace VelnoZa.Tests
             Assert.Contains("EntInformada = \"6\"", Tela);
         }
 
+        [Fact]
+        public void SegundoEmbarqueNaoPassaParaARotaSeguinte()
+        {
+            NovaRota("Rota Um");
+            Fazer("switch swOrdemEmbarque on", "select LstTransportadoRota 0", "select LstTransportadoRota 3", "tab 0", "tap Gravar", "answer Continuar",
+                "tab 0", "tap Nova", "pick lstDiaSemana 0", "type txDescricao Rota Dois", "pick lstVeiculo 0", "pick lstCondutor 0", "tab 1",
+                "select LstTransportadoRota 1", "select LstTransportadoRota 3", "tab 0", "tap Gravar", "answer Continuar");
+            var rotas = new DadosRota().GetRotasAdministrador(adm, true).Result.ToDictionary(r => r.TX_ROTA, r => r.ID_ROTA);
+            int Ordem(string rota) => new DadosTransportadoRota().GetTransportadoDaRotaAsync(rotas[rota], true).Result.Single(t => t.ID_TRANSPORTADO > 0).ORDEM_EMBARQUE;
+            Assert.Equal((2, 1), (Ordem("Rota Um"), Ordem("Rota Dois")));
+        }
+
         /// <summary>Generates the three Monday routes of region Sul from Avenida Paulista (for a new administrator, unless again).</summary>
         void Gerar(bool novamente = false, int turnoCarla = 2)
         {
