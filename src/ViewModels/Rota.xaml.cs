@@ -1173,6 +1173,7 @@ namespace VelnoZa.ViewModels
             catch (Exception)
             {
                 await DisplayAlert("Internet indisponível", "Aplicativo sem comunicação com servidor de dados.", "OK");
+                BtnGravaRota.IsEnabled = true;
             }
 
         }
@@ -1180,7 +1181,8 @@ namespace VelnoZa.ViewModels
         /// <summary>
         /// Writes the stops of the route: queued deletions first, then each stop in sequence order,
         /// added when new and updated when stored. Success clears the form and reloads the route
-        /// list; any failure shows one alert and the rest is not written.
+        /// list; any failure shows one alert, the rest is not written, and the fields are enabled
+        /// again so that Gravar updates the stored route and writes its stops once more.
         /// </summary>
         private async void GravarTransportados(int _idcodrota)
         {
@@ -1280,6 +1282,8 @@ namespace VelnoZa.ViewModels
                 else
                 {
                     await DisplayAlert("Atenção", "Internet indisponível, verifique a conexão e clique em novamente em gravar.", "Continuar");
+                    blnAlterar = true;
+                    HabilitarCampos();
                 }
             }
 
@@ -1287,6 +1291,8 @@ namespace VelnoZa.ViewModels
             {
                 await DisplayAlert("Atenção", "Os transportados não foram associados à rota. Por favor, Clique novamente em gravar.", "Continuar");
                 blnErro = true;
+                blnAlterar = true;
+                HabilitarCampos();
             }
         }
 
