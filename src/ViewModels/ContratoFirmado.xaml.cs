@@ -2024,6 +2024,10 @@ namespace VelnoZa.ViewModels
             }
             catch
             {
+                // A part of the schedule is not kept, since a save would write it in place of all
+                // the instalments; the caller reports the error.
+                lstcontrato_parcela.Clear();
+                throw;
             }
 
         }

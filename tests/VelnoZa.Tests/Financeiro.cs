@@ -205,5 +205,20 @@ namespace VelnoZa.Tests
             Fazer("date pckDataPagamento " + Dia(DateTime.Today.AddDays(1)));
             Assert.Contains("Data não pode ser maior que a data do dia.", Tela);
         }
+
+        [Fact]
+        public void VisualizacaoComReajusteInvalidoNaoDeixaGravarParteDasParcelas()
+        {
+            Preparar();
+            int pedro = Aluno("Pedro");
+            int contrato = Contrato(pedro, Responsavel("Joao", "11911112222", pedro), (DateTime.Today.AddMonths(-1), 300), (DateTime.Today.AddMonths(1), 300));
+            EntrarNoMenu(8);
+            Fazer("tab 1", "select lvParcela 0", "pick lstTipoPagamento 3", "tap Processar", "answer Retornar", "tab 0", "switch swReajuste on",
+                "date pckDataReajuste " + Dia(DateTime.Today), "type txPercentualReajuste 10", "type txValorReajuste R$", "tap Visualizar Parcelas");
+            Assert.Contains("Erro ao gerar a visualização das parcelas", Tela);
+            Fazer("answer Retornar", "type txValorReajuste 0", "tab 2", "tap Gravar Contrato");
+            Assert.Contains("Clique em visualizar parcelas", Tela);
+            Assert.Equal(2, R(new DadosContratoParcela().GetContratoIdParcela(contrato)).Count);
+        }
     }
 }
