@@ -64,7 +64,7 @@ namespace VelnoZa.Service
         }
         #endregion
         #region Metodo GetTransportadoDataTransportadoResponsavelAsync
-        public async Task<List<TransportadoDataSuspensao>> GetTransportadoDataTransportadoResponsavelAsync(string _data, int _transportado, int _responsavel)
+        public async Task<List<TransportadoRetiradoRota>> GetTransportadoDataTransportadoResponsavelAsync(string _data, int _transportado, int _responsavel)
         {
             //tratamento erros com chamada Webservice com banco nuvem
 
@@ -76,7 +76,7 @@ namespace VelnoZa.Service
 
                 var response = await client.GetStringAsync(url);
 
-                List<TransportadoDataSuspensao> transportadoDataSuspensao = JsonConvert.DeserializeObject<List<TransportadoDataSuspensao>>(response);
+                List<TransportadoRetiradoRota> transportadoDataSuspensao = JsonConvert.DeserializeObject<List<TransportadoRetiradoRota>>(response);
 
                 return transportadoDataSuspensao;
             }
