@@ -10,7 +10,7 @@ namespace VelnoZa.Droid
 
 {
     /// <summary>
-    /// Receives push plugin callbacks; only incoming messages are acted on.
+    /// Receives push plugin callbacks; incoming messages and the registration token are acted on.
     /// </summary>
     public class CrossPushNotificationListener : IPushNotificationListener
     {
@@ -38,6 +38,8 @@ namespace VelnoZa.Droid
 
         public void OnRegistered(string token, DeviceType deviceType)
         {
+            // Registration may finish after App.OnStart has read the token.
+            App.strToken = token;
            
 
 
